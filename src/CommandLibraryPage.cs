@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// 戦闘コマンドライブラリ
+/// </summary>
+public class CommandLibraryPage : LibraryPageBase<BattleCommand>
+{
+	[SerializeField]
+	private BattleCommandPanel panel = default;
+	[SerializeField]
+	private Text descText = default;
+
+	private void Start()
+	{
+		// Only commands recorded in the system save are shown as known.
+		AddMenu(BattleCommandExt.All, SystemSaveData.KnownCommands);
+	}
+
+	protected override void OnSelectImpl(BattleCommand key, bool known)
+	{
+		// 判明してなければ欠ける
+		var info = InfoTable<BattleCommand>.Instance.GetInfo(key);
+
+		// The panel takes an "unknown" flag, hence the negation.
+		panel.Set(key, !known);
+		descText.text = known ? info.description : info.description.Masked();
+	}
+}

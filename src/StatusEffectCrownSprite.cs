@@ -1,0 +1,6 @@
+/// <summary>
+/// Adds nothing to the base sprite.
+/// </summary>
+public class StatusEffectCrownSprite : StatusEffectSprite
+{
+}
