@@ -10,7 +10,7 @@ public static class AddressablePrefabLoader
 	/// Synchronous load that blocks until the asset arrives. A null key falls back to the component
 	/// type name, so the asset's address must match that name.
 	/// </summary>
-	public static T Load<T>(string key, Transform parent)
+	public static T Load<T>(string key = null, Transform parent = null)
 		where T : Component
 	{
 		if(key == null){

@@ -474,7 +474,7 @@ public enum HistoryKey
 /// </summary>
 public interface IDamageReceiver
 {
-    bool Receive(Damage damage, Vector2? direction);
+    bool Receive(Damage damage, Vector2? direction = null);
 }
 public interface IDamageShield
 {
@@ -489,8 +489,8 @@ public interface IDamageShield
 /// </summary>
 public interface IEventChara : IMember, IThinkable, IMovable, IDamageReceiver, Balloon.IOwner
 {
-    void SetEventAction(CharaAction action, int step);
-    IEnumerator SetEventActionAsync(CharaAction action, int step, Action<Pose> poseChangedAction);
+    void SetEventAction(CharaAction action, int step = 0);
+    IEnumerator SetEventActionAsync(CharaAction action, int step = 0, Action<Pose> poseChangedAction = null);
     void SetEventLayer(string layerName);
     ItemID EquipItem(ItemID item);
     void RefreshShape();
@@ -586,9 +586,9 @@ public interface IMember : IThinkable, IMovable, IDamageReceiver
     void UpdatePassiveSkill();
     bool HasSkill(SkillID skillId);
     bool HasStatusEffects(StatusEffects effect);
-    void RecordHistory(HistoryKey key, int value);
+    void RecordHistory(HistoryKey key, int value = 1);
     void TryUnlockSkill();
-    void DropItem(DropTrigger trigger, Vector2? direction);
+    void DropItem(DropTrigger trigger, Vector2? direction = null);
     void OutOfBattle();
     /// <summary>
     /// Returns null when there is no pending flip result.

@@ -15,7 +15,7 @@ public class AttackAntiBubble : AttackLinearMagic
     /// The amount is minus a third of ATK and carries the virus effect.
     /// </summary>
     protected override Damage Damage(IMember owner) => new Damage(owner,
-        AttackAttribute.normal, true, -owner.Battle.ATK / 3, null,
+        AttackAttribute.phycis, true, -owner.Battle.ATK / 3, null,
         StatusEffects.virus, true);
 
     [UnityEngine.SerializeField] private UnityEngine.Sprite burstSprite = null;
@@ -23,7 +23,7 @@ public class AttackAntiBubble : AttackLinearMagic
     protected override void UpdatePosition(float progress, State state)
     {
         base.UpdatePosition(progress, state);
-        if (state < State.BURST)
+        if (state < State.post)
         {
             var th = 25.13274f;
             // The x and y scales move in opposite directions so they always sum to 2, while the

@@ -14,7 +14,7 @@ public class AttackCrackShot : AttackObject
 		targetPos = position;
 		Vector2 offset = targetPos - owner.Position;
 		// Hits apply defBreak; the collision radius is the weapon's radius.
-		Setup(owner.Team.PartyColor, position - owner.Position, new(owner, AttackAttribute.magic, false, owner.Battle.ATK, null, StatusEffects.defBreak), owner.Weapon.Radius);
+		Setup(owner.Team.PartyColor, position - owner.Position, new(owner, AttackAttribute.magic, false, owner.Battle.ATK, null, StatusEffects.defBreak), owner.Weapon.Radius.V);
 		SetPenetrate(false);
 		transform.localPosition = targetPos;
 		var ang = Mathf.Atan2(offset.y, offset.x) * Mathf.Rad2Deg;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Threads;
 
 public class AttackDive : AttackObject
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Threads;
 
 public class AttackExplode : AttackObject
 {
@@ -13,7 +12,7 @@ public class AttackExplode : AttackObject
 	{
 		// Resets the detector so frame 0 counts as a change on reuse.
 		indexDetector.Update(-1);
-		Setup(owner.Team.PartyColor, Vector2.zero, new(owner, AttackAttribute.magic, false, owner.Battle.ATK), owner.Weapon.Radius);
+		Setup(owner.Team.PartyColor, Vector2.zero, new(owner, AttackAttribute.magic, false, owner.Battle.ATK), owner.Weapon.Radius.V);
 		SetPenetrate(true);
 		transform.localPosition = owner.Position + target;
 		body.flipX = target.x < 0;

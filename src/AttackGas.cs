@@ -10,11 +10,11 @@ public class AttackGas : AttackLinearMagic
 		// Chara races deal half ATK plus the effect; others deal no HP damage, only the effect.
 		if (data.Race.IsChara())
 		{
-			return new Damage(owner, AttackAttribute.magic, false, owner.Battle.ATK / 2, null, Effect, physical: true);
+			return new Damage(owner, AttackAttribute.magic, false, owner.Battle.ATK / 2, null, Effect);
 		}
 		else
 		{
-			return new Damage(owner, AttackAttribute.magic, false, null, null, Effect, physical: true);
+			return new Damage(owner, AttackAttribute.magic, false, null, null, Effect);
 		}
 	}
 	

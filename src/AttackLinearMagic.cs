@@ -12,7 +12,7 @@ public abstract class AttackLinearMagic : AttackObject
 
 	protected virtual float EffectRadiusScale => 1f;
 
-	public virtual void Setup(IMember owner, Vector2 target, TileRange range, bool penetrate)
+	public virtual void Setup(IMember owner, Vector2 target, TileRange range, bool penetrate = false)
 	{
 		Damage damage = Damage(owner);
 		Setup(owner.Team.PartyColor, target, damage, owner.Weapon.Radius.V * EffectRadiusScale);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Threads;
 
 public class AttackMeteo : AttackObject
 {
@@ -20,7 +19,7 @@ public class AttackMeteo : AttackObject
 	{
 		indexDetector.Update(0);
 		target = range.Clamp(target);
-        Setup(owner.Team.PartyColor, target, new(owner, AttackAttribute.magic, false, owner.Battle.ATK), owner.Weapon.Radius);
+        Setup(owner.Team.PartyColor, target, new(owner, AttackAttribute.magic, false, owner.Battle.ATK), owner.Weapon.Radius.V);
 		SetPenetrate(true);
 		pos0 = owner.Position;
 		pos1 = pos0 + target;

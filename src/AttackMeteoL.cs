@@ -11,7 +11,7 @@ public class AttackMeteoL : AttackObject
 
     private bool isRinged;
 
-    public void Setup(IMember owner, Vector2? offset)
+    public void Setup(IMember owner, Vector2? offset = null)
 	{
 		// Radius 10000 reaches everything, so only the height test below limits hits.
 		Setup(owner.Team.PartyColor, Vector2.zero, new(owner, AttackAttribute.magic, true, owner.Battle.ATK * 2), 10000);

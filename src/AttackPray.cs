@@ -15,7 +15,7 @@ public class AttackPray : AttackObject
 		// affects the owner's side.
 		if (damage.Hp != null && damage.Hp < 0)
 		{
-			var color = owner.Team.PartyColor == PartyColor.blue ? PartyColor.red : PartyColor.blue;
+			var color = owner.Team.PartyColor.Another();
 			Setup(color, Vector2.zero, damage, 0);
 		}
 		else

@@ -11,7 +11,7 @@ public class AttackSleepPunch : AttackObject
 	
 	public void Setup(IMember owner, Vector2 from, Vector2 to)
 	{
-        Setup(owner.Team.PartyColor, to - from, new(owner, AttackAttribute.magic, true, owner.Battle.ATK, null, StatusEffects.sleep), owner.Weapon.Radius*2);
+        Setup(owner.Team.PartyColor, to - from, new(owner, AttackAttribute.magic, true, owner.Battle.ATK, null, StatusEffects.sleep), owner.Weapon.Radius.V*2);
         SetPenetrate(true);
         pos0 = owner.Position + from;
         pos1 = owner.Position + to;

@@ -12,7 +12,7 @@ public class AttackSuperSpear : AttackObject
 		PartyColor partyColor = owner.Team.PartyColor;
 		Vector2 vector = to - from;
 		// The super spear is always critical, and its physical damage is at least 1.
-		Damage damage = new Damage(owner, AttackAttribute.phycis, isCritical: true, Mathf.Max(owner.Battle.ATK, 1));
+		Damage damage = new Damage(owner, AttackAttribute.phycis, critical: true, Mathf.Max(owner.Battle.ATK, 1));
 		float radius = owner.Weapon.Radius.V * 2f;
 		Setup(partyColor, vector, damage, radius);
 		SetPenetrate(penetrate: true);

@@ -9,7 +9,7 @@ public class AttackThunder : AttackObject
 
 	public void Setup(IMember owner, Vector2 target)
 	{
-		Setup(owner.Team.PartyColor, Vector2.zero, new Damage(owner, AttackAttribute.magic, isCritical: false, Mathf.CeilToInt(owner.Battle.ATK)), owner.BodySize);
+		Setup(owner.Team.PartyColor, Vector2.zero, new Damage(owner, AttackAttribute.magic, critical: false, Mathf.CeilToInt(owner.Battle.ATK)), owner.BodySize);
 		SetPenetrate(penetrate: true);
 		pos = owner.Position + target;
 		circle.gameObject.SetActive(value: false);

@@ -4,7 +4,7 @@ public class AttackWind : AttackLinearMagic
 {
 	protected override Damage Damage(IMember owner)
 	{
-		return new Damage(owner, AttackAttribute.magic, isCritical: false, owner.Battle.ATK);
+		return new Damage(owner, AttackAttribute.magic, critical: false, owner.Battle.ATK);
 	}
 
 	protected override void UpdatePosition(float progress, State state)

@@ -12,7 +12,7 @@ public class AttackZone : AttackObject
         }
         else
         {
-            PartyColor partyColor = ((owner.Team.PartyColor == PartyColor.red) ? PartyColor.blue : PartyColor.red);
+            PartyColor partyColor = owner.Team.PartyColor.Another();
             Setup(partyColor, Vector2.zero, damage, 0f);
         }
         SetPenetrate(penetrate: true);

@@ -56,14 +56,14 @@ public class BattleCamera : MonoBehaviour
         this.limit = limit;
     }
     
-    public void SetTarget(IMovable target, float panSpeed, bool panLinear = false) {
+    public void SetTarget(IMovable target, float panSpeed = 0, bool panLinear = false) {
         this.targetObj = target;
         targetPos = null;
 
         this.panSpeed = panSpeed;
         this.panLinear = panLinear;
     }
-    public void SetTarget(Vector2 target, float panSpeed, bool panLinear = false) {
+    public void SetTarget(Vector2 target, float panSpeed = 0, bool panLinear = false) {
         this.targetObj = null;
         targetPos = target;
 

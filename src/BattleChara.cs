@@ -207,7 +207,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
     {
         // Whatever data is passed is kept as is and later mutated by history and item updates.
         org = data;
-        race = data.race.Value;
+        race = data.Race;
         // The computed parameters are rebuilt from the data each time, so equipping an item or
         // bursting armour resets status effects held in the old instance.
         p = new ComputedCharaData(data);
@@ -234,11 +234,11 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
             }
             else if (HasSkill(SkillID.throwChara))
             {
-                multi.AddSpecialBrain<ThrowingBrain>().Setup(this, isEnemy: true);
+                multi.AddSpecialBrain<ThrowingBrain>().Setup(this, enemyTarget: true);
             }
             else if (HasSkill(SkillID.throwFriend))
             {
-                multi.AddSpecialBrain<ThrowingBrain>().Setup(this, isEnemy: false);
+                multi.AddSpecialBrain<ThrowingBrain>().Setup(this, enemyTarget: false);
             }
             else if (HasSkill(SkillID.eater))
             {
@@ -342,10 +342,10 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
     public void ApplyEnvEffect(BattleEnv env, bool isOn)
     {
         if (env.StatusEffect() is not StatusEffects effect) { return; }
-        // The gas environment affects only partyless characters.
-        if (Team.PartyColor != PartyColor.none && env == BattleEnv.gas) { return; }
+        // The gas environment affects only the player's characters.
+        if (Team.PartyColor != PartyColor.player && env == BattleEnv.gas) { return; }
         // When isOn is false the same status is cleared instead of added.
-        Receive(new Damage(this, AttackAttribute.phycis, false, status: effect, clear: !isOn), null);
+        Receive(new Damage(this, AttackAttribute.phycis, false, status: effect, clearStatus: !isOn), null);
     }
     #endregion
     #region 更新
@@ -495,7 +495,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
             if (Move.sqrMagnitude > 0 && IsMoved)
             {
                 // 外部で移動発生している場合は必ず動く
-                SetAction(IsTired ? CharaAction.Tired : CharaAction.Walk2, 0, false);
+                SetAction(IsTired ? CharaAction.Totter : CharaAction.Walk, 0, false);
             }
             else
             {
@@ -804,7 +804,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         }
         BattleEngine.ctrl.OnTeamCharaChanged(this, TeamStatusNotice.comeback);
         BattleEngine.ctrl.Say(this, TalkType.comeback);
-        SoundPlayer.Ring(flipState == FlipState.fail ? SE.failed : SE.comeback);
+        SoundPlayer.Ring(flipState == FlipState.fail ? SE.fail : SE.comeback);
         // The done flag is kept for PopFlip; any other flip state is cleared at the start of the
         // comeback.
         if (flipState != FlipState.done)
@@ -852,7 +852,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         yield return ScaleShape(6, 0.5f);
     }
 
-    public bool Receive(Damage damage, Vector2? direction)
+    public bool Receive(Damage damage, Vector2? direction = null)
     {
         // The first listener that accepts the damage takes all of it; the return value is always
         // true.
@@ -904,8 +904,8 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         {
             Vector2 pow = direction ?? Vector2.zero;
             damage.Owner?.RecordHistory(HistoryKey.damage, value);
-            // Lively or pinch count as alive; dying and down do not.
-            var isAlive = p.Health.Level == HealthLevel.lively || p.Health.Level == HealthLevel.pinch;
+            // Fine or pinch count as alive; down and dead do not.
+            var isAlive = p.Health.Level == HealthLevel.fine || p.Health.Level == HealthLevel.pinch;
             ReactOnDamage(value, isAlive, damage.IsCritical);
             TryCounter(damage, value, pow);
 
@@ -1026,7 +1026,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
                 }
                 break;
             case StatusEffects.snow:
-                if (race.Family() != CharaFamily.human)
+                if (race.Family() != CharaFamily.beast)
                 {
                     return;// サイボーグマンには凍結無効
                 }
@@ -1085,7 +1085,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
             return;
         }
 
-        var isAlive = p.Health.Level == HealthLevel.lively || p.Health.Level == HealthLevel.pinch;
+        var isAlive = p.Health.Level == HealthLevel.fine || p.Health.Level == HealthLevel.pinch;
         if (HasSkill(SkillID.counter))
         {
             if (isAlive == false)
@@ -1177,7 +1177,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         }
         switch (p.Health.Level)
         {
-            case HealthLevel.lively:
+            case HealthLevel.fine:
             case HealthLevel.pinch:
                 {
                     if (IsTired)
@@ -1190,10 +1190,10 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
                     }
                 }
                 break;
-            case HealthLevel.dying:
+            case HealthLevel.dead:
             case HealthLevel.down:
                 {
-                    // Dying or down HP while the state is not Down forces the Down state without
+                    // Down or dead HP while the state is not Down forces the Down state without
                     // an animation.
                     if (state != BattleCharaState.Down)
                     {// 汎用的な不審状態が発生した時用の対策掲示 本来あってはならない
@@ -1220,9 +1220,9 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
     public void AddMasterRole()
     {
         if (Team == null) { return; }
-        // Partyless masters get a collision scale of 2; party masters grow by one scale step and
-        // are fixed in place.
-        if (Team.PartyColor == PartyColor.none)
+        // The player's master gets a collision scale of 2; the enemy master grows by one scale step
+        // and is fixed in place.
+        if (Team.PartyColor == PartyColor.player)
         {
             collision.Scale = 2;// 客のボームはリズムの魔王のサイズに合わせる
         }
@@ -1379,7 +1379,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         }
     }
 
-    public void RecordHistory(HistoryKey key, int value)
+    public void RecordHistory(HistoryKey key, int value = 1)
     {
         switch (key)
         {
@@ -1404,7 +1404,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
 
     public void TryUnlockSkill()
     {
-        org.skill.TryUnlockSkill(org);
+        org._skill.TryUnlockSkill(org);
     }
 
     public bool HasSkill(SkillID skillId)
@@ -1451,7 +1451,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
             }
         }
         // Only enemies or untemed members drop their equipped item into the field.
-        if (trigger >= DropTrigger.fall && org.item != ItemID.none)
+        if (trigger >= DropTrigger.down && org.item != ItemID.none)
         {
             if (Team.PartyColor == PartyColor.enemy || Role.IsTeamed() == false)
             {
@@ -1598,7 +1598,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         if (effect == StatusEffects.virus)
         {
             // Removing virus leaves a fail flip for the next PopFlip.
-            flipState = isAdd ? FlipState.virus : FlipState.fail;
+            flipState = isAdd ? FlipState.back : FlipState.fail;
         }
         if (effect == StatusEffects.captured)
         {
@@ -1644,7 +1644,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
     /// <summary> 視線方向 INSPECT.Charaとの相性を合わせる </summary>
     public int LR => Dir2.x < 0 ? -1 : 1;
     /// <summary> イベント用アクション タイムラインからキャラクタを操作するために必要 </summary>
-    public void SetEventAction(CharaAction action, int step)
+    public void SetEventAction(CharaAction action, int step = 0)
     {
         if (action == CharaAction.Down)
         {
@@ -1653,7 +1653,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         SetAction(action, step, false);
     }
 
-    public IEnumerator SetEventActionAsync(CharaAction action, int step, Action<Pose> poseChangedAction)
+    public IEnumerator SetEventActionAsync(CharaAction action, int step = 0, Action<Pose> poseChangedAction = null)
     {
         SetAction(action, step, false, poseChangedAction);
         while (IsActionEnded() == false)
@@ -1862,7 +1862,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
     {
         var range = new TileRange(Weapon.Range.s, Weapon.Range.e * 2);
         // 最も近い敵
-        var target = Eye.NearestInRange(range).target;
+        var target = Eye.NearestInRange(range).member;
         target ??= Util.RandItem(BattleEngine.ctrl.OtherTeam(Team.PartyColor).ActiveCharas);
 
         SetAction(CharaAction.Attack, 0, true, pose =>
@@ -1979,7 +1979,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         var area = new RectOffset(64, 64, 64, 64).Remove(BattleEngine.ctrl.FieldInnerLimit);
         for (int i = 0; i < speed; i++)
         {
-            var data = CharaLoader.D.MakeCharaData(CharaRace.tentacle, level, name: "しょくしゅ");
+            var data = CharaLoader.D.MakeCharaData(CharaRace.tentacle, level, charaName: "しょくしゅ");
 
             var chara = CharaLoader.Instance.Create(data);
             chara.Position = pos;
@@ -2346,7 +2346,7 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
             // 親子の誤差を加えて召喚者と自分の間にする
             var sumRank = Util.Rand(0, 2);
 
-            var summon = CharaLoader.Instance.Create(data.race, data.rank + sumRank, name: SingletonBehaviour<InfoTable<CharaRace>>.Instance.GetInfo(data.race).name);
+            var summon = CharaLoader.Instance.Create(data.race, data.rank + sumRank, charaName: SingletonBehaviour<InfoTable<CharaRace>>.Instance.GetInfo(data.race).name);
             var offset = BodySize / 2 + summon.BodySize;
             // 召喚者から離れた位置で召喚する
             var rad = Util.RandRatio() * Mathf.PI * 2;
@@ -2465,14 +2465,14 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
         // A totem is built only if the target has no holder yet.
         if (totem.target == null || totem.target.TryGetComponent<TotemHolder>(out var holder) == false)
         {
-            var data = CharaLoader.D.MakeCharaData(CharaRace.totem, org.level - 2, name: "トーテム");
+            var data = CharaLoader.D.MakeCharaData(CharaRace.totem, org.level - 2, charaName: "トーテム");
 
             var summon = CharaLoader.Instance.Create(data);
             BattleEngine.ctrl.OnTeamCharaChanged(summon, TeamStatusNotice.joinGuest, Team);
             summon.Position = Position + Dir2 * 32;
             holder = summon.GetComponent<TotemHolder>();
         }
-        holder.AddTotem(Util.RandEnum<TotemID>(t => t != TotemID.none && t != TotemID.pole));
+        holder.AddTotem(Util.RandEnum<TotemID>(t => t != TotemID.palette && t != TotemID.pole));
     }
 
     public IEnumerator VirusSpecialAttack(Vector2 target)

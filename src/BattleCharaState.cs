@@ -1,22 +1,3 @@
-public enum BattleCharaState
-{
-    Idle,
-    Move,
-    Guard,
-    Attack,
-    Bound,
-    Down,
-    Comeback,
-    Union,
-    Swim,
-    Locked,
-    Body,
-    OutOfBattle,
-    Dying,
-    Laugh,
-    Pose,
-}
-
 public static class BattleCharaStateExt {
     /// <summary>
     /// States in which the character cannot act of its own accord.
@@ -38,7 +19,6 @@ public static class BattleCharaStateExt {
         BattleCharaState.Bound => false,
         BattleCharaState.Down => false,
         BattleCharaState.Comeback => false,
-        BattleCharaState.Body => false,
         BattleCharaState.OutOfBattle => false,
         _ => true,
     };

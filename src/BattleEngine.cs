@@ -97,7 +97,7 @@ public class BattleEngine : SingletonMonoBehaviour<BattleEngine>
             UpdateBattleScale();
             switch (notice)
             {
-                case TeamStatusNotice.died:
+                case TeamStatusNotice.removeDead:
                     // A death is the only change that can end the fight. The check passes no team,
                     // so it uses the member's own team.
                     CheckEndBattle(target, null);
@@ -300,7 +300,7 @@ public class BattleEngine : SingletonMonoBehaviour<BattleEngine>
         /// <summary>
         /// 環境効果
         /// </summary>
-        public void SetEnvironment(BattleEnv env, float duration)
+        public void SetEnvironment(BattleEnv env, float duration = 0f)
         {
             // The status effect of the old environment is removed from every character before the
             // new one is applied, so effects never stack.
@@ -405,7 +405,7 @@ public class BattleEngine : SingletonMonoBehaviour<BattleEngine>
         /// <summary>
         /// 打撃エフェクト
         /// </summary>
-        public void FireHitEffect(bool isAlive, bool isCritical)
+        public void FireHitEffect(bool isAlive, bool isCritical = false)
         {
             if (!isAlive)
             {
@@ -673,7 +673,7 @@ public class BattleEngine : SingletonMonoBehaviour<BattleEngine>
             parent.enabled = true;
         }
 
-        public IEnumerator PopFlowerMenu(List<FlowerSeed> seeds, List<FlowerBubObject> bubs)
+        public IEnumerator PopFlowerMenu(List<FlowerSeed> seeds, List<FlowerBubObject> bubs = null)
         {
             var task = AddressablePrefabLoader.LoadAsync<FlowerMenu>(null, parent.msgContainer.transform);
             yield return new WaitUntil(() => task.IsCompleted);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Rendering;
-using Util = CollectionUtil;
 
 public static class BattleEnvExtension
 {

@@ -93,6 +93,6 @@ public class BattleFieldLoader : SingletonMonoBehaviour<BattleFieldLoader>
 	{
 		// The place type value picks which 64x64 cell of the edge texture is used, so the enum
 		// order must match the texture layout.
-		return edgeTexture.GetSplit((int)type, new Vector2Int(64, 64), new Vector2(0.5f, 0), rect: new RectInt(0, 32, 64, 96));
+		return edgeTexture.GetSplit((int)type, new Vector2Int(64, 64), new Vector2(0.5f, 0), cellRect: new RectInt(0, 32, 64, 96));
 	}
 }

@@ -48,7 +48,7 @@ public static class BattleMath
 		}
 
 		// ダメージ計算
-		int receiverParam = (damage.Attr == AttackAttribute.physical) ? receiver.Battle.DEF : receiver.Battle.MEN;
+		int receiverParam = (damage.Attr == AttackAttribute.phycis) ? receiver.Battle.DEF : receiver.Battle.MEN;
 		// Half the defence or mind stat is subtracted, then halved, e.g. value 100 against DEF 40
 		// gives 40.
 		float dmg = (value - receiverParam / 2f) / 2;
@@ -220,7 +220,7 @@ public static class BattleMath
 		Grow(ref newData, 0.2f);
 		return true;
 	}
-	public static void Grow(ref CharaData originData, float randRange = 0.2f)
+	public static void Grow(this ref CharaData originData, float randRange = 0.2f)
 	{
 		var gene = originData.gene;
 		// マニシーク成長補正

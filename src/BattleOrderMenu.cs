@@ -57,7 +57,7 @@ public class BattleOrderMenu : MonoBehaviour
             BattleCommandInfo command = commands[i];
             // Command type 采配 is listed without checking members; other commands appear only if
             // some active member can join them.
-            if (command.cmd.Type() == BattleCommandType.采配 || members == null)
+            if (command.cmd.Type() == BattleCommandType.order || members == null)
             {
                 items[i].Setup(command.cmd);
             }

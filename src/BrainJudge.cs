@@ -7,6 +7,8 @@ public partial class BrainJudge
 	public Vector2? actionDir;
 	public IData data;
 
+    public interface IData { }
+
     public void Clear()
     {
         next = null;

@@ -11,4 +11,6 @@ public static class CButtonEx
         // Relies on the four direction buttons being the first four enum values.
         return (int)button <= 3 ? 0 : 1;
     }
+
+    public static string DisplayName(this CButton button) => FluffyInputHelper.DisplayName(button);
 }

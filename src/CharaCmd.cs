@@ -134,7 +134,7 @@ class CharaWalkCmd : CharaCmd
         }
     }
 
-    public static IEnumerator Move(IEventChara chara, Vector2 target, float speed)
+    public static IEnumerator Move(IEventChara chara, Vector2 target, float speed = 2f)
     {
         chara.SetEventAction(CharaAction.Walk);
 
@@ -296,7 +296,7 @@ class CharaFadeCmd : CharaCmd
         return Fade(chara, show, EventParser.ParseF(args[2]));
     }
 
-    public static IEnumerator Fade(IMember chara, bool show, float sec)
+    public static IEnumerator Fade(IMember chara, bool show, float sec = 1f)
     {
         float a = chara.Alpha;
         float target = show ? 1 : 0;

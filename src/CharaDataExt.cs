@@ -5,7 +5,7 @@ public static class CharaDataExt
     {
         var skill = data.Skill;
         // Only skills with no activation lock target count as active; skills with locks give null.
-        return skill.locks.target == SkillActiveTarget.none ? skill.id : null;
+        return skill.locks.target == ConditionTarget.none ? skill.id : null;
     }
 
     public static bool IsRequired(this CharaData data) => data.unique == UniqueID.fluffy;

@@ -86,7 +86,7 @@ public class CharaInfoPanel : MonoBehaviour
     /// diffFunc yields the member after a proposed change; the panel shows that result and arrows
     /// against the current member, or the member alone when it returns null.
     /// </summary>
-    public void Setup(MemberData member, PartyColor partyColor, Func<MemberData, MemberData> diffFunc)
+    public void Setup(MemberData member, PartyColor partyColor, Func<MemberData, MemberData> diffFunc = null)
     {
         var nextMember = diffFunc?.Invoke(member);
         SetParameter(nextMember ?? member, partyColor);
@@ -96,9 +96,9 @@ public class CharaInfoPanel : MonoBehaviour
     private void SetParameter(MemberData member, PartyColor partyColor)
     {
         raceImage.material = spriteMaterial.Apply(partyColor);
-        // The red party faces the opposite way, so its sprite is not mirrored while others are
+        // The player party faces the opposite way, so its sprite is not mirrored while others are
         // flipped horizontally.
-        raceImage.transform.localScale = new(partyColor == PartyColor.red ? 1 : -1, 1, 1);
+        raceImage.transform.localScale = new(partyColor == PartyColor.player ? 1 : -1, 1, 1);
         nameText.text = member.Data.name;
         levelText.text = $"Lv.{member.Data.level}";
 

@@ -71,8 +71,8 @@ public class CharaLoader : SingletonMonoBehaviour<CharaLoader>
         }
 
         /// <summary>パラメータやスキルをランダムに決定して動的データを生成。</summary>
-        public CharaData MakeCharaData(CharaRace race, int level, CharaSkill? skill, 
-            SkillWeight? randomSkill, ItemID item = ItemID.none, string charaName = null, CharaParameterC? bonus = null)
+        public CharaData MakeCharaData(CharaRace race, int level, CharaSkill? skill = null, 
+            SkillWeight? randomSkill = null, ItemID item = ItemID.none, string charaName = null, CharaParameterC? bonus = null)
         {
             // Levels below 1 are treated as 1; the growth loop below then runs level-1 times.
             level = Mathf.Max(1, level);
@@ -191,10 +191,10 @@ public class CharaLoader : SingletonMonoBehaviour<CharaLoader>
                 // both under its own grade and under Debuff.
                 skillTable[s.Grade()].Add(s);
                 var mod = s.GetPassiveTeamEffect();
-                if (mod != null && !mod.Value.noLead)
+                if (mod != null && !mod.Value.Item2)
                 {
-                    var buff = mod.Value.keyRate.StackableBuff();
-                    if (buff != null && buff.Value.rate < 0) // 弱体
+                    var buff = mod.Value.Item1.StackableBuff();
+                    if (buff != null && buff.Value.point < 0) // 弱体
                         skillTable[SkillGrade.Debuff].Add(s);
                 }
             }
@@ -288,7 +288,7 @@ public class CharaLoader : SingletonMonoBehaviour<CharaLoader>
         /// <summary>指定の種族のメイン画像を返す。</summary>
         public Sprite MainSprite(CharaRace race)
         {
-            return GetSprites(race).poses[race.IsChara() ? Pose.current : Pose.standby];
+            return GetSprites(race).poses[race.IsChara() ? Pose.Idling1 : Pose.Attack1];
         }
 
         // スプライトシートを読み込み、キャラスプライト辞書を返す。※どうしても若干のメモリリークが発生する
@@ -323,7 +323,7 @@ public class CharaLoader : SingletonMonoBehaviour<CharaLoader>
                 // are missing from the dictionary.
                 if (py < 0) break;
 
-                if (p != Pose.icon)
+                if (p != Pose.Mini)
                 {
                     var s = Sprite.Create(texture, new Rect(px, py, size.x, size.y), pivot, 1f);
                     sprites.poses.Add(p, s);
@@ -372,8 +372,8 @@ public class CharaLoader : SingletonMonoBehaviour<CharaLoader>
     }
 
     /// <summary>キャラ個体を生成。</summary>
-    public BattleChara Create(CharaRace race, int level, CharaSkill? skill, 
-        SkillWeight? randomSkill, ItemID item = ItemID.none, string charaName = null)
+    public BattleChara Create(CharaRace race, int level, CharaSkill? skill = null, 
+        SkillWeight? randomSkill = null, ItemID item = ItemID.none, string charaName = null)
     {
         var data = CharaLoader.D.MakeCharaData(race, level, skill, randomSkill, item, charaName);
         return Create(data);

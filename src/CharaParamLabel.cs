@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PartyData = GameSystem.PartyData;
 
 //
 // パーティーメニュー パラメータ表示

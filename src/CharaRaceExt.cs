@@ -84,9 +84,9 @@ public static class CharaRaceExt
         return race switch
         {
             CharaRace.dragonL => false,
-            CharaRace.balloon or
+            CharaRace.wall or
             CharaRace.alien or
-            CharaRace.distortion or
+            CharaRace.branch or
             CharaRace.alien2 => false,
             _ => true,
         };

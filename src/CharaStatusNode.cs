@@ -189,7 +189,7 @@ public class CharaStatusNode : IHealthNode, IBattleNode, IWeaponNode, IPhysicalN
     if (HasStatusEffects(StatusEffects.water)) {
       if (physical.MoveType == MoveType.swim) {
         @battle.ATK = Mathf.RoundToInt(@battle.ATK * 1.1f);
-      } else if (physical.MoveType == MoveType.normal) {
+      } else if (physical.MoveType == MoveType.walk) {
         @battle.ATK = Mathf.RoundToInt(@battle.ATK * 0.9f);
       }
     }
@@ -233,7 +233,7 @@ public class CharaStatusNode : IHealthNode, IBattleNode, IWeaponNode, IPhysicalN
     if (HasStatusEffects(StatusEffects.water)) {
       if (physical.MoveType == MoveType.swim) {
         physical.WalkSpeed *= 1.1f;
-      } else if (physical.MoveType == MoveType.normal) {
+      } else if (physical.MoveType == MoveType.walk) {
         physical.WalkSpeed *= 0.9f;
       }
     }

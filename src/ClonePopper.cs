@@ -25,7 +25,7 @@ public class ClonePopper : MonoBehaviour, IDamageReceiver
     {
         // Only HP damage above 1 and only while health level is good can split; otherwise the hit
         // passes through to other receivers.
-        if(damage.Hp == null || damage.Hp.Value <= 1 || !owner.TryGetTarget(out var m) || m.Health.Level != SkillHealth.good) return false;
+        if(damage.Hp == null || damage.Hp.Value <= 1 || !owner.TryGetTarget(out var m) || m.Health.Level != HealthLevel.fine) return false;
         // Split chance is the HP ratio divided by 5: full HP gives 20%, half HP 10%.
         float check = (float) m.Health.HP / m.Health.MaxHP / 5;
         if(check < Util.RandRatio()) return false;

@@ -13,7 +13,7 @@ public class CommandInfoPanel : MonoBehaviour
     private Material spriteMat;
     [SerializeField]
     private Text costText, targetText, levelText;
-    public void Setup(BattleCommand cmd, Func<CharaRace, bool> isMember)
+    public void Setup(BattleCommand cmd, Func<CharaRace, bool> isMember = null)
     {
         info.Set(SingletonBehaviour<InfoTable<BattleCommand>>.Instance.GetInfo(cmd));
 

@@ -178,7 +178,7 @@ public class ComputedCharaData : IHealthNode, IBattleNode, IWeaponNode, IPhysica
   public bool HasStatusEffects(StatusEffects effect)
     => statusNode.HasStatusEffects(effect);
 
-  public List<StatusEffects> FindStatusEffects(Predicate<StatusEffects> func)
+  public List<StatusEffects> FindStatusEffects(Predicate<StatusEffects> func = null)
     => statusNode.FindStatusEffects(func);
 
   public void ResetStatusEffects() {
@@ -209,7 +209,7 @@ public class ComputedCharaData : IHealthNode, IBattleNode, IWeaponNode, IPhysica
   void IHealthNode.UpdateHealthImpl() {
     health = TopHealth.Health;
     // Non-characters get a pinch state at half HP: HP 50 of MaxHP 100 is pinch.
-    if (!isChara && health.Level == HealthLevel.normal) {
+    if (!isChara && health.Level == HealthLevel.fine) {
       // 瀕死ラインを定義
       if (health.HP * 2 <= health.MaxHP) {
         health.Level = HealthLevel.pinch;
@@ -273,7 +273,7 @@ public class ComputedCharaData : IHealthNode, IBattleNode, IWeaponNode, IPhysica
     var oldWeight = physical.Weight;
     this.physical = TopPyhical.Physical;
     // 瀕死・以下
-    if (TopHealth.Health.Level != HealthLevel.normal) {
+    if (TopHealth.Health.Level != HealthLevel.fine) {
       physical.WalkSpeed *= 0.9f;
     }
     // 体力に比例した休憩間隔

@@ -139,7 +139,7 @@ public class CrowdBrain : Brain
         // BattleState でなければ判定を遠慮する。
         if (self.State != BattleCharaState.Ready && self.State != BattleCharaState.Attack)
             return null;
-        if (self.Weapon.Type == WeaponType.healing)
+        if (self.Weapon.Type == WeaponType.rodC)
             return null;
 
         // coolFrame drops only on frames that pass the state and weapon checks, so searching waits
@@ -238,7 +238,7 @@ public class CrowdBrain : Brain
     /// <returns>方向ベクトルと重み付け</returns>
     WeightVec? EvalFormationVector(IMember self)
     {
-        if (self.Team.Master == null || self.Team.Formation == FormationType.None || self.FormPos == null)
+        if (self.Team.Master == null || self.Team.Formation == Formation.random || self.FormPos == null)
             return null;
 
         // 各自が陣形に合わせた位置へ移動する。

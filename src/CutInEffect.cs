@@ -22,7 +22,7 @@ public class CutInEffect : MonoBehaviour
         int direction = team == PartyColor.player ? 1 : -1;
         var sp = CharaLoader.Sp.GetSprites(chara.OrgData.Race);
         iconImage.sprite = sp.poses[pose];
-        iconImage.material = CharaLoader.Sp.GetPaletteMaterial(team);
+        iconImage.material = CharaLoader.Instance.GetPaletteMaterial(team);
 
         var iconPos = iconImage.transform.localPosition;
         iconPos.y = pose == Pose.Happy2 ? -32 : 32;

@@ -101,7 +101,7 @@ public readonly struct Damage
         // the owner's own; an explicit partyColor wins either way. This reads owner.Team, so owner
         // must not be null here.
         PartyColor color = (hp is int damage && damage < 0
-            ? partyColor ?? (owner.Team.PartyColor == PartyColor.red ? PartyColor.blue : PartyColor.red)
+            ? partyColor ?? owner.Team.PartyColor.Another()
             : partyColor ?? owner.Team.PartyColor);
         this.PartyColor = color;
         Attr = attr;

@@ -1,7 +1,7 @@
 internal static class DropTriggerExt
 {
     /// <summary>
-    /// Values not listed, including any added later, share the hit distance of 16 through the
+    /// dead and values not listed, including any added later, share the distance of 16 through the
     /// default label.
     /// </summary>
     public static float Distance(this DropTrigger trigger)
@@ -13,7 +13,7 @@ internal static class DropTriggerExt
             case DropTrigger.down:
                 return 24f;
             default:
-            case DropTrigger.hit:
+            case DropTrigger.dead:
                 return 16f;
         }
     }

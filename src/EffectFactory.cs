@@ -112,7 +112,7 @@ public class EffectFactory : SingletonMonoBehaviour<EffectFactory>
   public void FireRock(IMember owner, Vector2 target, TileRange range)
   {
     AttackStone eff = stoneFactory.Make(transform, owner);
-    eff.Setup(owner, target, range, muki: true);
+    eff.Setup(owner, target, range, isBig: true);
   }
 
   public void FireArrow(IMember owner, Vector2 target, TileRange range)

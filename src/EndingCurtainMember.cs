@@ -10,7 +10,7 @@ public class EndingCurtainMember : MonoBehaviour
     public void Setup(CharaRace race, string name, CharaHistory history, UniqueState state = UniqueState.joined)
     {
         thumbnail.sprite = CharaLoader.Sp.MainSprite(race);
-        thumbnail.material = CharaLoader.Sp.GetPaletteMaterial(PartyColor.player);
+        thumbnail.material = CharaLoader.Instance.GetPaletteMaterial(PartyColor.player);
         // Unknown members get a masked name and an unknown thumbnail.
         if (state == UniqueState.unknown)
         {

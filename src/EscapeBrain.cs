@@ -49,7 +49,7 @@ public class EscapeBrain : Brain
     bool ThinkEscape(IMember self, BrainJudge judge)
     {
         // 死んだものには用はない
-        if (self.Health.Level == DamageLevel.dead)
+        if (self.Health.Level == HealthLevel.dead)
             return false;
 
         // ネクロフィードのキャラは逃げず！
@@ -94,7 +94,7 @@ public class EscapeBrain : Brain
                 return false;
 
             // 少しでも生存していれば終わる
-            if (self.Health.Level != DamageLevel.dead)
+            if (self.Health.Level != HealthLevel.dead)
                 return false;
         }
 

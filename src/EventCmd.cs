@@ -28,6 +28,10 @@ public interface ISyncableEvent
 {
 }
 
+public interface IDontSkipEvent { }
+public interface IMenuEvent { }
+public interface ICloseEvent { }
+
 public static class ISyncableEventExt
 {
     public static void ExecuteSync(this ISyncableEvent ev, bool skip)

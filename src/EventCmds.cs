@@ -190,7 +190,7 @@ class FieldWarpCmd : FieldCmd
         return Warp(place, warp, chara, true);
     }
 
-    public static IEnumerator Warp(PlaceID target, EffectWarp warp, IEventChara chara, bool inside)
+    public static IEnumerator Warp(PlaceID target, EffectWarp warp, IEventChara chara, bool inside = true)
     {
         // With neither a warp effect nor a character, the scene switch happens at once with no
         // animation or wait.

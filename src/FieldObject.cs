@@ -71,6 +71,7 @@ public struct FVector2Int
 	/// Explicit conversion, since FVector2Int exists for JSON serialisation.
 	/// </summary>
 	public static explicit operator Vector2Int(FVector2Int v) => new Vector2Int(v.x, v.y);
+	public static explicit operator Vector2(FVector2Int v) => new Vector2(v.x, v.y);
 }
 /// <summary>
 /// Tileの設置情報

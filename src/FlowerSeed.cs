@@ -68,7 +68,7 @@ public struct FlowerSeed
         Souls = souls;
         IsDark = false;
     }
-    public FlowerSeed(CharaData chara, List<int> souls) : this(SeedType.Chara, souls)
+    public FlowerSeed(CharaData chara, List<int> souls = null) : this(SeedType.Chara, souls)
     {
         this.chara = chara;
         // Clears the id so the companion is stored as a new party member rather than matched to an
@@ -87,7 +87,7 @@ public struct FlowerSeed
     {
         this.item = item;
     }
-    public FlowerSeed(CharaFamily auth, List<int> souls) : this(SeedType.Auth, souls)
+    public FlowerSeed(CharaFamily auth, List<int> souls = null) : this(SeedType.Auth, souls)
     {
         this.auth = auth;
     }

@@ -12,7 +12,7 @@ public class FormationInfoPanel : MonoBehaviour
     /// Exposes the positions so callers can work with the laid-out members.
     /// </summary>
     public FormationPositions Positions => info;
-    public void Setup(Formation formation, List<MemberData> members)
+    public void Setup(Formation formation, List<MemberData> members = null)
     {
         infoTexts.Set(SingletonBehaviour<InfoTable<Formation>>.Instance.GetInfo(formation));
         info.Setup(formation, members);

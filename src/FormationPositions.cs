@@ -13,7 +13,7 @@ public class FormationPositions : MonoBehaviour {
     public IReadOnlyList<FormationPosIcon> PosIcons => poss;
     public FormationPosIcon MasterIcon { get; private set; }
 
-    public void Setup(Formation formation, List<MemberData> members) {
+    public void Setup(Formation formation, List<MemberData> members = null) {
         // Stops a running reveal animation so it cannot turn outlines on over the rebuilt icons.
         StopAllCoroutines();
         this.formation     = formation;

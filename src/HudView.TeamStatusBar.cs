@@ -48,7 +48,7 @@ public class TeamStatusBar : MonoBehaviour, IUpdateSync
         {
             // The boss bar only appears for a leader with a unique character; otherwise it is
             // hidden.
-            if (team.Master is BattleChara chara && chara.OrgData.unique != CharaUnique.nounique)
+            if (team.Master is BattleChara chara && chara.OrgData.unique != UniqueID.none)
             {
                 bossLifeBar.Setup(chara);
                 bossName.text = chara.Name;

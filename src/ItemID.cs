@@ -1,41 +1,7 @@
-public enum ItemID
-{
-    none,
-
-    bow, //bow rabbit
-    woolHat,
-    antler,
-    golemArmor,
-    bugJelly, //scout bang, すばしっこい
-    alterKey,
-    phenix,
-
-    poisonAmulet,
-    stoneAmulet,
-    confuseAmulet,
-    rescue,
-    scout,
-    magazine,
-    souling,
-
-    _battleRelics,
-    park,
-    busket,
-    magnet,
-    chest,
-    garden,
-
-    _mapRelics,
-    autoRelic,
-    _EventItems,
-    _Exams,
-}
-
 public static class ItemIDExt
 {
     /// <summary>
-    /// Relics are identified by numeric value 100 or above, so the plain numbering of these members
-    /// keeps them below that mark.
+    /// Relics are identified by numeric value 100 or above.
     /// </summary>
     public static bool IsRelic(this ItemID item) => (int)item >= 100;
     

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PartyData = GameSystem.PartyData;
 
 //
 // パーティー画面 装備データ表示

@@ -64,7 +64,7 @@ public class LibraryMenu : MonoBehaviour
 			RecordSelectItem(pageIndex);
 
 			// 消えるページの演出再生
-			tabs[pageIndex].Page.Play();
+			tabs[pageIndex].Page.Play(false);
 
 			SoundPlayer.Ring(SE.cursor);
 		}

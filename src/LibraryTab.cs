@@ -4,7 +4,7 @@ using UnityEngine.UI;
 /// <summary>
 /// ライブラリ/チュートリアルのタブ
 /// </summary>
-[RequireComponent(typeof(Graphics))]
+[RequireComponent(typeof(Graphic))]
 public class LibraryTab : MonoBehaviour
 {
 	[SerializeField]

@@ -109,7 +109,7 @@ public class LifeBar : MonoBehaviour
 
     private void UpdateAlert()
     {
-        if (target.Health.Level == Level.NORMAL)
+        if (target.Health.Level == HealthLevel.fine)
         {
             alertRadian = 0f;
         }

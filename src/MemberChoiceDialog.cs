@@ -17,7 +17,7 @@ public class MemberChoiceDialog : MonoBehaviour
 	private MenuPartyData party;
 	private Func<MemberData, MemberData> diffFunc;
 
-	public void Setup(string title, MenuPartyData party, Func<MemberData, MemberData> diffFunc)
+	public void Setup(string title, MenuPartyData party, Func<MemberData, MemberData> diffFunc = null)
 	{
 		this.title.text = title;
 		this.party = party;

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using PartyData = GameSystem.PartyData;
 
 //
 // パーティー画面 スキル一覧・スイッチ

@@ -208,7 +208,7 @@ public struct PartyData : IDataNewable
 
 	public readonly bool IsLearnableFormation(BattleFormation formation)
 	{
-		if (formation == BattleFormation.free || formations.Exists(f => f.id == formation))
+		if (formation == BattleFormation.random || formations.Exists(f => f.id == formation))
 			return false;
 		return true;
 	}

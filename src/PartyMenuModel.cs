@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PartyData = GameSystem.PartyData;
 
 //
 // メニューで共有するパーティーデータ
@@ -150,7 +149,7 @@ public class MemberData
     /// A given index sets that team slot directly. Null lets the session place the member. False
     /// means no slot was given; formIdx and IsDirty stay unchanged.
     /// </summary>
-    public bool UpdateFormationIndex(int? index)
+    public bool UpdateFormationIndex(int? index = null)
     {
         if (index != null)
         {

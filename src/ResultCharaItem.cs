@@ -187,7 +187,7 @@ public class ResultCharaItem : MonoBehaviour
 	{
 		thumbnail.material = null;
 		// Relic items use the key sprite and all other items the need sprite.
-		thumbnail.sprite = SingletonMonoBehaviour<ItemCharaFactory>.Instance.GetItemSprite(item.IsRelic() ? DropItemPattern.Key : DropItemPattern.Need);
+		thumbnail.sprite = SingletonMonoBehaviour<ItemCharaFactory>.Instance.GetItemSprite(item.IsRelic() ? DropItemPattern.relic : DropItemPattern.item);
 		// Squash and stretch: scale 1.1 gives 2.2 wide by about 1.82 tall, then settles back to 2
 		// by 2.
 		StartCoroutine(ItemAction((1f, 8), (1.1f, 8), (1f, 0)));

@@ -131,7 +131,7 @@ public class ResultWindow : MonoBehaviour, SelectableItem.IListener
 		// closes the window.
 		if (!EndAnimation)
 		{
-			if (FluffyInput.IsAnyDown(withMouse: true))
+			if (FluffyInput.IsAnyDown(all: true))
 			{
 				EndAnimation = true;
 				resultList.EndAnimation = true;

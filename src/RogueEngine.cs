@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Util = CollectionUtil;
 
 /// <summary>
 /// Builds a roguelike run of enemy battles and, between battles, draws reward seeds from stored

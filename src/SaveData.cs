@@ -41,6 +41,12 @@ public class PlaySaveData
 	/// </summary>
 	[JsonIgnore]
 	public TmpData? Tmp;
+
+	public PlaySaveData Set(Action<PlaySaveData> action)
+	{
+		action(this);
+		return this;
+	}
 }
 
 [Serializable]

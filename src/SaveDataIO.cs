@@ -253,9 +253,8 @@ public static class SaveDataIO
 			using (var memory = new MemoryStream(src))
 			using (var crypto = new CryptoStream(memory, decryptor, CryptoStreamMode.Read))
 			{
-				// A single Read is relied on to return all of the plaintext, and its return count
-				// is not checked.
-				crypto.Read(dst, 0, dst.Length);
+				// Reads until the end of the plaintext: one Read may stop short of the last block.
+				crypto.ReadAtLeast(dst, dst.Length, false);
 			}
 		}
 	}
@@ -361,11 +360,11 @@ public static class SystemSaveData
     public static void SetCharaKnown(in CharaData data)
 	{
         bool modified = SetRaceKnown(data.Race);
-        if (data.unique != UniqueID.None)
+        if (data.unique != UniqueID.none)
         {
             modified |= SetUniqueKnown(data.unique);
         }
-        if (data.item != ItemID.None)
+        if (data.item != ItemID.none)
         {
             modified |= SetItemKnown(data.item);
         }

@@ -28,9 +28,9 @@ public class SkillPanel : MonoBehaviour
 
     public void Setup(CharaSkill? optionalSkill, bool known = true) {
 
-        // A missing skill and SkillID.nothing are both shown as an empty locked slot and leave the
+        // A missing skill and SkillID.none are both shown as an empty locked slot and leave the
         // method early.
-        if (optionalSkill == null || optionalSkill.Value.id == SkillID.nothing) {
+        if (optionalSkill == null || optionalSkill.Value.id == SkillID.none) {
             if (panelImage != null) {
                 panelImage.color = lockColor;
             }

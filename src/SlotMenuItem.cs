@@ -91,10 +91,10 @@ public class SlotMenuItem : MonoBehaviour
 
         //特殊キャラクターを一番先頭に持ってくる
         charas.Sort((a, b) => {
-            if (a.unique != UniqueChara.none && b.unique == UniqueChara.none) {
+            if (a.unique != UniqueID.none && b.unique == UniqueID.none) {
                 return -1;
             }
-            else if (a.unique == UniqueChara.none && b.unique != UniqueChara.none) {
+            else if (a.unique == UniqueID.none && b.unique != UniqueID.none) {
                 return 1;
             }
             else {

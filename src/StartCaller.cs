@@ -56,7 +56,7 @@ public class StartCaller : MonoBehaviour, IUpdateSync
         else if (enemyTeam.Master != null)
         {
             var chara = enemyTeam.Master;
-            if (chara.OrgData.unique != CharaUnique.nounique && chara.OrgData.Race.IsBoss())
+            if (chara.OrgData.unique != UniqueID.none && chara.OrgData.Race.IsBoss())
             {
                 requireLabel.text = $"{chara.OrgData.name} をたおせ！";
             }

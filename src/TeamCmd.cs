@@ -104,7 +104,7 @@ class TeamPutCmd : TeamCmd, ISyncableEvent, IDontSkipEvent
 		if (lv == null) lv = Mathf.FloorToInt(team.Level - 0.5f);
 		// Ally charas always get at least a usable level, so the player team's level is used when
 		// the result is zero or less.
-		if (lv <= 0 && team.PartyColor == PartyColor.ally)
+		if (lv <= 0 && team.PartyColor == PartyColor.player)
 		{
 			lv = BattleEngine.ctrl.PlayerTeam.Level;
 		}

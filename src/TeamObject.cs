@@ -173,7 +173,7 @@ public class TeamObject : MonoBehaviour {
         foreach (var m in AllCharas) {
             if (m.PopFlip() is FlipState flip) {
                 switch (flip) {
-                    case FlipState.dead:
+                    case FlipState.done:
                         tmpFlips.Add(m);
                         break;
                     case FlipState.back:
@@ -545,7 +545,7 @@ public class TeamObject : MonoBehaviour {
     }
     public bool TryFlashCommand(BattleCommand command, IMember owner) {
         if (partyColor == PartyColor.enemy) { return false; }
-        if (command.Cost() > MaxGauge || !HasCommandTarget(command) || cmdDeck.State(command) != BattleCommandState.normal) { return false; }
+        if (command.Cost() > MaxGauge || !HasCommandTarget(command) || cmdDeck.State(command) != CommandDeck.CommandState.unknown) { return false; }
         return BattleMath.TryFlashCommand(owner, command, cmdDeck.Flashed.Count);
     }
 

@@ -29,7 +29,7 @@ public class TotemFactory : SingletonMonoBehaviour<TotemFactory>
         // Sprites are laid out left to right, rows from the top, one cell per enum value.
         int count = texture.width / size.x;
         foreach(TotemID totem in System.Enum.GetValues(typeof(TotemID))) {
-            if(totem == TotemID.none) continue;
+            if(totem == TotemID.palette) continue;
             int index = (int) totem;
             int x = (index % count) * size.x;
             // Texture y runs from the bottom, so row r starts at height - (r+1)*size.y.

@@ -21,7 +21,7 @@ public class TotemHolder : MonoBehaviour, IDamageReceiver, IUpdateSync
     /// <summary>トーテム追加処理</summary>
     public void AddTotem(TotemID id)
     {
-        if(id == TotemID.none) return;
+        if(id == TotemID.palette) return;
         // The damage receiver is registered once, on the first added totem.
         if(this.chara == null) {
             this.chara = this.GetComponentInParent<BattleChara>();

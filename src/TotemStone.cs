@@ -69,10 +69,10 @@ public class TotemStone : MonoBehaviour
         switch(totem) {
         case TotemID.storm: effect = new Damage(holder, AttackAttribute.magic, false, holder.Health.MaxHP / 10); break;
         // Negative damage heals; the party is set to the other colour of this holder's team.
-        case TotemID.cure: effect = new Damage(holder, AttackAttribute.magic, false, -holder.Health.MaxHP / 10, party: holder.Team.PartyColor.Another()); break;
-        case TotemID.buf: effect = new Damage(holder, AttackAttribute.none, false, status: StatusEffects.atkUp, party: holder.Team.PartyColor.Another()); break;
+        case TotemID.cure: effect = new Damage(holder, AttackAttribute.magic, false, -holder.Health.MaxHP / 10, partyColor: holder.Team.PartyColor.Another()); break;
+        case TotemID.buf: effect = new Damage(holder, AttackAttribute.phycis, false, status: StatusEffects.atkUp, partyColor: holder.Team.PartyColor.Another()); break;
         // No party is given for debuff, unlike cure and buf.
-        case TotemID.debuff: effect = new Damage(holder, AttackAttribute.none, false, status: StatusEffects.atkDown); break;
+        case TotemID.debuff: effect = new Damage(holder, AttackAttribute.phycis, false, status: StatusEffects.atkDown); break;
         }
         // Totems not listed above, such as pole, only pass time and do nothing.
         if(effect == null) return;

@@ -228,7 +228,7 @@ class TreeStartEndingCurtainCmd : TreeCmd
         {
           if (uid == UniqueID.none || uid == UniqueID.fluffy) continue;
           var state = FluffySession.GetUniqueState(uid);
-          if (state == UniqueState.joined || state == UniqueState.game_over || state == UniqueState.NowForeverImmortal)
+          if (state == UniqueState.joined || state == UniqueState.dead || state == UniqueState.left)
           {
             curtain.AddMember(uid);
             i++;

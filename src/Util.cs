@@ -111,7 +111,7 @@ public static class Util
 		// same seed always gives the same value.
 		return (TYPE)(object)rnd.Next((int)(object)min, (int)(object)max);
 	}
-	public static bool RandBool(int numer, int denom, int? seed = null)
+	public static bool RandBool(int numer = 1, int denom = 2, int? seed = null)
 	{
 		// True with probability numer/denom.
 		return Rand(0, denom, seed) < numer;
@@ -223,7 +223,7 @@ public static class Util
 	//--------------------------------------------------------------------------------
 	// Enumを次の値に進める
 	//--------------------------------------------------------------------------------
-	public static T Next<T>(T current) where T : Enum
+	public static T Next<T>(this T current) where T : Enum
 	{
 		var arr = (T[])Enum.GetValues(typeof(T));
 		// Wraps from the last value back to the first.

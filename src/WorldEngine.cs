@@ -39,7 +39,7 @@ public class WorldEngine : MonoBehaviour
             var isOpened = FluffySession.IsOpenedPlace(place.ID) || fullOpen;
             var isCleared = FluffySession.HasClearFlag(place.ID) || fullOpen;
             var p = FluffySession.ResolvePlace(place.ID);
-            place.Setup(p?.type ?? PlaceType.standard, FluffySession.GetActiveState(p), isOpened, isCleared);
+            place.Setup(p?.type ?? PlaceType.forest, FluffySession.GetActiveState(p), isOpened, isCleared);
             // A pinned place that is not yet open will pop open during the opening animation.
             if (place.IsPinned && !place.IsOpened)
             {
@@ -290,7 +290,7 @@ public class WorldEngine : MonoBehaviour
         cursor.Offset = Vector2.zero;
         cursor.Position = current.transform.localPosition;
         // The cursor walks on safe places and stands otherwise.
-        cursor.SetAction(current.IsSafe ? CharaAction.Walk : CharaAction.Stand);
+        cursor.SetAction(current.IsSafe ? CharaAction.Walk : CharaAction.Stop);
     }
 
     /// <summary>

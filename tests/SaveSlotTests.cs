@@ -1,0 +1,40 @@
+using System.IO;
+using Newtonsoft.Json;
+using Xunit;
+
+public class SaveSlotTests : TestGame
+{
+    static PlaySaveData MakeData()
+    {
+        var party = new PartyData();
+        party.RecoverIfNeeded();
+        return new PlaySaveData
+        {
+            story = "story_beta",
+            place = PlaceID.opening,
+            party = party,
+            openPlaces = { PlaceID.opening },
+            eventFlags = { EventFlag.warp0 },
+            Rogue = "",
+        };
+    }
+
+    [Fact]
+    public void SavedSlotLoadsBackEqualAndADamagedFileIsNoSave()
+    {
+        var data = MakeData();
+        Assert.True(PlaySaveDataIO.Save(data, Slot._2));
+        Assert.True(File.Exists(Path.Combine(saveDir, "data2.bin")));
+
+        var loaded = PlaySaveDataIO.TryLoad(Slot._2);
+        Assert.NotNull(loaded);
+        Assert.Equal(JsonConvert.SerializeObject(data), JsonConvert.SerializeObject(loaded));
+        Assert.True(PlaySaveDataIO.IsAnyExists());
+
+        var bytes = File.ReadAllBytes(Path.Combine(saveDir, "data2.bin"));
+        bytes[bytes.Length / 2] ^= 0x5A;
+        File.WriteAllBytes(Path.Combine(saveDir, "data2.bin"), bytes);
+        Assert.Null(PlaySaveDataIO.TryLoad(Slot._2));
+        Assert.False(PlaySaveDataIO.IsAnyExists());
+    }
+}
