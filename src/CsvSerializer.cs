@@ -13,7 +13,7 @@ public static class CsvSerializer
 	/// </summary>
 	public static string Serialize<T>(List<T> lines) where T : struct
 	{
-		var members = typeof(T).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
+		var members = Columns(typeof(T));
 
 		var content = string.Join(",", Array.ConvertAll(members, f => f.Name.ToLower()));
 		foreach( T line in lines){
@@ -35,7 +35,7 @@ public static class CsvSerializer
 
 	public static List<T> Deserialize<T>(string fullCsv) where T : struct
 	{
-		var members = typeof(T).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static);
+		var members = Columns(typeof(T));
 
 		// Splitting on both '\r' and '\n' and dropping empties handles CRLF files and skips blank
 		// lines. An empty input leaves no header row.
@@ -78,6 +78,12 @@ public static class CsvSerializer
 
 		return contents;
 	}
+
+	// Columns are the instance fields, public and private, in declaration order; static fields
+	// and compiler-made backing fields are not columns.
+	private static System.Reflection.FieldInfo[] Columns(Type type) => Array.FindAll(
+		type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance),
+		f => !f.IsDefined(typeof(CompilerGeneratedAttribute), false));
 
 	private static object ConvertValue(string str, Type type, bool nullable = false)
 	{

@@ -89,7 +89,7 @@ public class StoryData
         }
 
         [JsonIgnore]
-        public string FieldName => PlaceExt.BuildFieldName(PlaceType, field);
+        public string FieldName => PlaceExt.BuildFieldName(PlaceType, this.field);
     }
 
     public string name;

@@ -6,7 +6,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A fresh host for each test: an empty save folder under the temp folder and no objects left from another test.
+/// A fresh host for each test: an empty save folder under the temp folder, booted as Unity boots the game, and no
+/// objects left from another test.
 /// </summary>
 public abstract class TestGame : IDisposable
 {
@@ -14,9 +15,8 @@ public abstract class TestGame : IDisposable
 
     protected TestGame()
     {
-        Directory.CreateDirectory(saveDir);
-        Application.persistentDataPath = saveDir;
         Engine.Clear();
+        Host.Boot(saveDir);
     }
 
     public virtual void Dispose()

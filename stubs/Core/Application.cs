@@ -86,9 +86,11 @@ namespace UnityEngine
                 : null;
         }
 
-        public static TextAsset Load(string folder, string key)
+        /// <summary>A prefab the host added under the key, else the text file, else null.</summary>
+        public static Object Load(string folder, string key, Type type)
         {
-            var file = FindFile(folder, key);
+            if (key != null && Engine.assets.TryGetValue(key, out var asset)) return type.IsInstanceOfType(asset) ? asset : null;
+            var file = type.IsAssignableFrom(typeof(TextAsset)) ? FindFile(folder, key) : null;
             return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(key) };
         }
     }
@@ -103,7 +105,11 @@ namespace UnityEngine
         public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
-            => type.IsAssignableFrom(typeof(TextAsset)) ? AssetFiles.Load("Resources", path) : null;
+        {
+            var asset = AssetFiles.Load("Resources", path, type);
+            if (asset == null && type != typeof(TextAsset)) Debug.LogWarning($"Resources: no {type.Name} '{path}' in this build");
+            return asset;
+        }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static ResourceRequest LoadAsync(string path) => new() { asset = Load(path) };

@@ -15,7 +15,19 @@ namespace UnityEngine
         internal static readonly List<(Object target, float time)> destroying = new();
         internal static readonly List<(MonoBehaviour target, string method, float time)> invokes = new();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new();
+        internal static readonly Dictionary<string, Object> assets = new();
         internal static int phase; // 0 outside a frame, 1 fixed update, 2 update, 3 end of frame
+
+        /// <summary>
+        /// Makes a prefab that the host built (as the engine asset holds it) loadable by Resources.Load(key) and
+        /// Addressables.LoadAssetAsync(key). The object leaves the scene: it is an asset, copied by Instantiate.
+        /// </summary>
+        public static void AddAsset(string key, GameObject prefab)
+        {
+            foreach (var go in prefab.Tree()) objects.Remove(go);
+            prefab.SetActive(true, false);
+            assets[key] = prefab;
+        }
 
         /// <summary>Runs one frame: Start where due, FixedUpdate, Update, LateUpdate and the coroutines between them.</summary>
         public static void Step(float seconds = 0)
@@ -64,6 +76,7 @@ namespace UnityEngine
             starting.Clear();
             destroying.Clear();
             invokes.Clear();
+            assets.Clear();
         }
 
         static void Broadcast(string method)

@@ -39,9 +39,16 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => this.tag == tag;
 
-        public void SetActive(bool value)
+        public void SetActive(bool value) => SetActive(value, true);
+
+        internal void SetActive(bool value, bool notify)
         {
             if (active == value) return;
+            if (!notify)
+            {
+                active = value;
+                return;
+            }
             var was = activeInHierarchy;
             active = value;
             if (was && !activeInHierarchy) DeactivateTree();

@@ -1,7 +1,6 @@
 // Stand-in of the Unity engine for this build (not Unity's code): Addressables loading, synchronous, text assets only.
 using System;
 using System.Collections;
-using System.IO;
 using System.Threading.Tasks;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -35,14 +34,14 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
 namespace UnityEngine.AddressableAssets
 {
-    // Only text assets ship with this build (<binaries>/Assets/Addressables/<key>.*); prefabs, sprites
-    // and textures are engine assets, so those loads fail like a missing key (Status Failed, Result null).
+    // Only text assets ship with this build (<binaries>/Assets/Addressables/<key>.*), beside the prefabs a host adds (Engine.AddAsset);
+    // other prefabs, sprites and textures are engine assets, so those loads fail like a missing key (Status Failed, Result null).
     public static class Addressables
     {
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
-            if (typeof(TObject) == typeof(TextAsset) && AssetFiles.FindFile("Addressables", key?.ToString()) is string path)
-                return new AsyncOperationHandle<TObject>((TObject)(object)new TextAsset(File.ReadAllBytes(path)));
+            if (AssetFiles.Load("Addressables", key?.ToString(), typeof(TObject)) is TObject asset)
+                return new AsyncOperationHandle<TObject>(asset);
             Debug.LogWarning($"Addressables: no {typeof(TObject).Name} '{key}' in this build");
             return new AsyncOperationHandle<TObject>(default, failed: true);
         }
