@@ -97,9 +97,9 @@ public class BattleEngine : SingletonMonoBehaviour<BattleEngine>
             UpdateBattleScale();
             switch (notice)
             {
-                case TeamStatusNotice.removeDead:
-                    // A death is the only change that can end the fight. The check passes no team,
-                    // so it uses the member's own team.
+                case TeamStatusNotice.down:
+                    // A down is the only change here that can end the fight. The check passes no
+                    // team, so it uses the member's own team.
                     CheckEndBattle(target, null);
                     break;
             }

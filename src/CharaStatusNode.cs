@@ -101,6 +101,8 @@ public class CharaStatusNode : IHealthNode, IBattleNode, IWeaponNode, IPhysicalN
     // Non-removable effects stay even when forced, so ResetStatusEffects leaves them in place.
     if (!effect.IsRemovable()) { return false; }
     if (effect.StackableBuff() is var (keys, add)) {
+      // A forced removal takes the whole stack, so the buff drops by every stacked step.
+      var steps = force ? stackedStatus.GetValueOrDefault(effect, 1) : 1;
       if (!force
           && stackedStatus.TryGetValue(effect, out var v) && v > 1) {
         stackedStatus[effect] = v - 1;
@@ -108,7 +110,7 @@ public class CharaStatusNode : IHealthNode, IBattleNode, IWeaponNode, IPhysicalN
         stackedStatus.Remove(effect);
       }
       foreach (var k in keys) {
-        buff.RemoveBuff(k, add);
+        buff.RemoveBuff(k, add * steps);
       }
     } else {
       statusEffects.Remove(effect);

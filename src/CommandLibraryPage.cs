@@ -13,8 +13,8 @@ public class CommandLibraryPage : LibraryPageBase<BattleCommand>
 
 	private void Start()
 	{
-		// Only commands recorded in the system save are shown as known.
-		AddMenu(BattleCommandExt.All, SystemSaveData.KnownCommands);
+		// Only commands recorded in the system save are shown as known; none is not a command.
+		AddMenu(System.Array.FindAll(BattleCommandExt.All, c => c != BattleCommand.none), SystemSaveData.KnownCommands);
 	}
 
 	protected override void OnSelectImpl(BattleCommand key, bool known)

@@ -23,6 +23,7 @@ public class FlowerSeedFormationPanel : FlowerSeedPanel
 
     protected override IEnumerator BloomImpl()
     {
+        FluffySession.PartyLearnFormation(formation);
         FluffySession.PartySelectFormation(formation);
         // Reuses the name set up in SetupImpl, so the text matches what the panel showed.
         return msg.PopMessage(null, null, $"フォーメーションを\n{nameText.text} にへんこうした！");

@@ -54,8 +54,8 @@ public abstract class FlowerSeedPanel : MonoBehaviour
         {
             FluffySession.UseSouls(souls);
         }
-        // Bub must be set before blooming, or this throws.
-        yield return Bub.Bloom();
+        // Seeds shown without bubs (rogue rewards) bloom without the bub animation.
+        if (Bub != null) yield return Bub.Bloom();
         yield return BloomImpl();
     }
     protected abstract IEnumerator BloomImpl();

@@ -980,7 +980,8 @@ public static class FluffySession
 
         // FindAll builds a separate list, so removing members inside this loop does not change the
         // list being walked.
-        foreach (var m in PartyMembers.FindAll(m => m.formIdx >= 0 && !returnIds.Contains(m.id)))
+        var lefts = PartyMembers.FindAll(m => m.formIdx >= 0 && !returnIds.Contains(m.id));
+        foreach (var m in lefts)
         {
             PartyRemoveMember(m.id);
         }
@@ -1025,8 +1026,9 @@ public static class FluffySession
             Data.soulStorage = new();
         }
 
-        // Each dead character is stored as a soul. A unique one is also marked dead permanently,
-        // because battling is already null at this point.
+        // Each dead character is stored as a soul; a dead party member already was when it was
+        // removed above. A unique one is also marked dead permanently, because battling is
+        // already null at this point.
         foreach (var c in src.deads)
         {
             if (c.unique != default)
@@ -1034,7 +1036,10 @@ public static class FluffySession
                 SetUniqueState(c.unique, UniqueState.dead);
             }
 
-            Data.soulStorage.Add(c);
+            if (!lefts.Exists(m => m.id == c.id))
+            {
+                Data.soulStorage.Add(c);
+            }
         }
 
         // Lock runs after the merge, so the locked set already holds this battle's joiners and

@@ -133,6 +133,7 @@ public class HealthNode : IHealthNode
         // downRate spends part of the 45 second down time up front, so 0.5 leaves 22.5 seconds; 1
         // or more means instant death.
         health.DownSec = 45f * downRate;
+        health.RescueType = null;
         rescueSec = 0;
         Rescuer = null;
 

@@ -154,21 +154,19 @@ public class PartyFormationMenu : PartySubMenuBase, SelectableItem.IListener, Me
         nav.mode = Navigation.Mode.Automatic;
         selListener.navigation = nav;
 
-        // A cancel id matches no member, so the picker closes with nothing placed, yet the added
-        // message is still shown.
+        // A cancel id matches no member, so the picker closes with nothing placed.
         var mem = SharedData.Members.Find(x => x.Data.id == selectedId);
         if (mem != null)
         {
           mem.UpdateFormationIndex(choiceTarget.Index);
           choiceTarget.SetData(mem);
+          ParentMenu.ShowMessage("バトルチームに追加しました");
         }
 
         choiceDialog.gameObject.SetActive(false);
         Destroy(choiceDialog.gameObject);
         choiceDialog = null;
         choiceTarget = null;
-
-        ParentMenu.ShowMessage("バトルチームに追加しました");
       }
       return true;
     }
@@ -317,9 +315,9 @@ public class PartyFormationMenu : PartySubMenuBase, SelectableItem.IListener, Me
     SoundPlayer.Ring(SE.cursor);
     ParentMenu.ShowMessage("リーダーだけになりました");
 
-    // A count of one means only one member is placed, so nothing changes.
+    // With nobody placed beside the leader, nothing changes.
     var updatedLis = SharedData.Members.FindAll(m => m.Data.formIdx > 0);
-    if (updatedLis.Count == 1) return;
+    if (updatedLis.Count == 0) return;
     foreach (var mem in updatedLis)
     {
       mem.UpdateFormationIndex(-1);

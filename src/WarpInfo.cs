@@ -10,7 +10,14 @@ public struct WarpInfo {
         this.key   = key;
     }
 
-    public static List<WarpInfo> Table {  get; private set; }
+    // The warp points: a place and the flag that opens its warp (EffectWarp). f.putWarp sets the
+    // three other than the current place in its three slots. warp0 is the first point, at opening.
+    public static List<WarpInfo> Table {  get; private set; } = new List<WarpInfo> {
+        new WarpInfo(PlaceID.opening, EventFlag.warp0, ItemID.none),
+        new WarpInfo(PlaceID.warp1,   EventFlag.warp1, ItemID.none),
+        new WarpInfo(PlaceID.warp2,   EventFlag.warp2, ItemID.none),
+        new WarpInfo(PlaceID.warp3,   EventFlag.warp3, ItemID.none),
+    };
     /// <summary>
     /// Returns the first entry for the place, or null when the table has none.
     /// </summary>

@@ -37,4 +37,28 @@ public class SaveSlotTests : TestGame
         Assert.Null(PlaySaveDataIO.TryLoad(Slot._2));
         Assert.False(PlaySaveDataIO.IsAnyExists());
     }
+
+    [Fact]
+    public void SlotOneIsNotOverwrittenAfterAClear()
+    {
+        var cleared = typeof(FluffySession).GetProperty(nameof(FluffySession.IsCleared));
+        cleared.SetValue(null, false); // static: the clear of another test would stay
+        try
+        {
+            FluffySession.Initialize(FluffySession.GameMode.story);
+            Assert.NotNull(FluffySession.Save(Slot._1));
+            var file = Path.Combine(saveDir, "data1.bin");
+            var bytes = File.ReadAllBytes(file);
+
+            FluffySession.SetClearFlag();
+            Assert.Null(FluffySession.Save(Slot._1));
+            Assert.True(SystemSaveData.IsCleared);
+            Assert.Equal(bytes, File.ReadAllBytes(file));
+            Assert.NotNull(FluffySession.Save(Slot._2));
+            Assert.NotNull(FluffySession.Save(Slot.auto));
+            FluffySession.Clear();
+            Assert.Null(FluffySession.Save(Slot._2));
+        }
+        finally { cleared.SetValue(null, false); }
+    }
 }

@@ -1,13 +1,17 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A fresh host for each test: an empty save folder under the temp folder, booted as Unity boots the game, and no
-/// objects left from another test.
+/// A fresh host for each test: an empty save folder under the temp folder, booted as Unity boots the game, no objects
+/// left from another test, and none of the static state that another test's cut-short battle or scene change left
+/// (input locks, slowed time, held keys, settings listeners of destroyed sound players).
 /// </summary>
 public abstract class TestGame : IDisposable
 {
@@ -16,6 +20,13 @@ public abstract class TestGame : IDisposable
     protected TestGame()
     {
         Engine.Clear();
+        while (FluffyInput.IsLocked) FluffyInput.Release();
+        Time.timeScale = 1;
+        Time.fixedDeltaTime = 0.02f;
+        (Keyboard.current, Gamepad.current) = (new Keyboard(), new Gamepad());
+        var dispatcher = typeof(SystemSaveData).Assembly.GetType("SystemSaveEventDispatcher");
+        var instance = dispatcher.BaseType.GetProperty("Instance").GetValue(null);
+        ((IList)dispatcher.GetField("listeners", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(instance)).Clear();
         Host.Boot(saveDir);
     }
 

@@ -19,14 +19,17 @@ namespace UnityEngine
         internal static int phase; // 0 outside a frame, 1 fixed update, 2 update, 3 end of frame
 
         /// <summary>
-        /// Makes a prefab that the host built (as the engine asset holds it) loadable by Resources.Load(key) and
-        /// Addressables.LoadAssetAsync(key). The object leaves the scene: it is an asset, copied by Instantiate.
+        /// Makes an engine asset that the host built (a prefab as the asset holds it, a sprite sheet texture) loadable by
+        /// Resources.Load(key) and Addressables.LoadAssetAsync(key). A prefab leaves the scene: it is an asset, copied by Instantiate.
         /// </summary>
-        public static void AddAsset(string key, GameObject prefab)
+        public static void AddAsset(string key, Object asset)
         {
-            foreach (var go in prefab.Tree()) objects.Remove(go);
-            prefab.SetActive(true, false);
-            assets[key] = prefab;
+            if (asset is GameObject prefab)
+            {
+                foreach (var go in prefab.Tree()) objects.Remove(go);
+                prefab.SetActive(true, false);
+            }
+            assets[key] = asset;
         }
 
         /// <summary>Runs one frame: Start where due, FixedUpdate, Update, LateUpdate and the coroutines between them.</summary>
@@ -72,7 +75,7 @@ namespace UnityEngine
         /// <summary>Destroys every object, as closing the player does; for hosts and tests that start again.</summary>
         public static void Clear()
         {
-            foreach (var go in objects.Where(o => o.transform.parent == null).ToArray()) go.DestroyTree();
+            while (objects.Count > 0) objects[^1].DestroyTree();
             starting.Clear();
             destroying.Clear();
             invokes.Clear();

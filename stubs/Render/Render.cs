@@ -55,6 +55,7 @@ namespace UnityEngine
     {
         Dictionary<int, object> values = new Dictionary<int, object>();
         public Material(Material source) { name = source.name; values = new Dictionary<int, object>(source.values); }
+        internal Material() { } // the engine's own default materials
 
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
@@ -107,6 +108,8 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
+        // As in Unity, a new sprite renderer draws with the default sprite material.
+        public SpriteRenderer() => sharedMaterial = new Material { name = "Sprites-Default" };
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }

@@ -15,7 +15,9 @@ namespace UnityEngine.UI
         [SerializeField] Material m_Material;
         [SerializeField] bool m_RaycastTarget = true;
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual Material material { get => m_Material; set => m_Material = value; }
+        static Material s_DefaultMaterial;
+        // Without a material of its own a Graphic uses the canvas default material, as in Unity.
+        public virtual Material material { get => m_Material != null ? m_Material : s_DefaultMaterial ??= new Material(); set => m_Material = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Texture mainTexture => s_WhiteTexture;
         public RectTransform rectTransform => transform as RectTransform;

@@ -1,0 +1,138 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class WorldTests : TestGame
+{
+    [Fact]
+    public void WorldMapOpensClearsAndOffersPractice()
+    {
+        var table = SingletonBehaviour<WorldMapTable>.Instance;
+        Assert.Equal((new Vector2(96, 192), PlaceType.autumn), (table.GetPos(PlaceID.tree2, 2f), table.GetType(PlaceID.warp2)));  // placesheet rows
+
+        Prefabs.AddCurtain();
+        FluffyNavi.StartGame();
+        RogueTests.Settle();
+        var opening = FluffySession.ResolvePlace(PlaceID.opening);
+        var tree1 = FluffySession.ResolvePlace(PlaceID.tree1);
+        Assert.Same(opening.states[0], FluffySession.GetActiveState(opening));
+        Assert.Null(FluffySession.GetActiveState(tree1));   // keyed on the opening's clear
+        Assert.Null(FluffySession.ResolvePracticeBattle(PlaceID.opening));
+
+        // The win clears the opening; the world map then opens the place its line leads to.
+        FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
+        RogueTests.Settle();
+        Assert.True(FluffySession.HasClearFlag(PlaceID.opening) && FluffySession.IsNowOpenedPlace(PlaceID.opening));
+        Assert.Null(FluffySession.GetActiveState(opening));
+        Assert.False(FluffySession.IsOpenedPlace(PlaceID.tree1));
+        FluffySession.AddOpenPlace(PlaceID.tree1);
+        Assert.True(FluffySession.IsOpenedPlace(PlaceID.tree1));
+        Assert.Same(tree1.states[0], FluffySession.GetActiveState(tree1));
+
+        // The cleared place offers a practice battle of its enemies (two mice, rank 1); winning it closes nothing.
+        var (state, battle) = FluffySession.ResolvePracticeBattle(PlaceID.opening).Value;
+        Assert.Equal((true, opening, PlaceType.forest, 1), (state.IsRandom, state.Parent, battle.PlaceType, battle.enemy.rank));
+        Assert.Equal(Enumerable.Repeat(CharaRace.mouse, RogueEngine.MemberCount(1)), battle.enemy.members.Select(m => m.race));
+        FluffySession.WillBeginBattle(battle);
+        FluffySession.SetClear(state);
+        Assert.NotNull(FluffySession.ResolvePracticeBattle(PlaceID.opening));
+    }
+
+    [Fact]
+    public void WarpPointsFillTheThreeSlotsBesideTheCurrentPlace()
+    {
+        Assert.Equal(EventFlag.warp2, WarpInfo.Info(PlaceID.warp2).Value.flag);
+        Assert.Equal(EventFlag.warp0, WarpInfo.Info(PlaceID.opening).Value.flag);
+        Assert.Null(WarpInfo.Info(PlaceID.tree1));
+
+        // Unity's part: the battle scene's EffectFactory and the EffectWarp prefab (a circle, front/back and their fire sprites).
+        var prefab = new GameObject("EffectWarp");
+        prefab.SetActive(false);
+        var warp = prefab.AddComponent<EffectWarp>().Set("circle", prefab.AddComponent<SpriteRenderer>());
+        foreach (var part in new[] { "front", "back", "frontFire", "backFire" })
+        {
+            var go = new GameObject(part);
+            go.transform.SetParent(prefab.transform, false);
+            warp.Set(part, go.AddComponent<AnimationSprite>());
+        }
+        Engine.AddAsset("EffectWarp", prefab);
+        new GameObject("Effects").AddComponent<EffectFactory>();
+
+        FluffySession.Initialize(FluffySession.GameMode.story);
+        FluffySession.CurrentPlaceId = PlaceID.warp2;
+        ((ISyncableEvent)EventParser.ParseEvent("f.putWarp")).ExecuteSync(false);
+        var warps = EffectFactory.Instance.GetComponentsInChildren<EffectWarp>();
+        Assert.Equal(new[] { PlaceID.opening, PlaceID.warp1, PlaceID.warp3 }, warps.Select(w => w.Info.place));
+        Assert.Equal(new[] { new Vector2(10, -40), new Vector2(60, 0), new Vector2(10, 40) }, warps.Select(w => (Vector2)w.transform.localPosition));
+        Assert.All(warps, w => Assert.False(w.IsOpened));   // no warp flag set
+    }
+
+    // The active state of a place with states written "name:target value;target value", in a session with the fluffy
+    // (a fox) in the party, the flag joinedHero set, and tree1 cleared on its states "main" and "loop".
+    static StoryData.State Active(PlaceID id, params string[] states)
+    {
+        var party = new PartyData();
+        party.Init(CharaLoader.D.MakeUniqueData(UniqueID.fluffy, 2, null, ItemID.none));
+        FluffySession.Initialize(new PlaySaveData
+        {
+            story = "story_beta", party = party, eventFlags = { EventFlag.joinedHero },
+            clearFlags = { new() { placeId = PlaceID.tree1, stateName = "main" }, new() { placeId = PlaceID.tree1, stateName = "loop" } },
+        });
+        var place = new StoryData.Place { id = id, states = states.Select(s => s.Split(':')).Select(s => new StoryData.State
+        {
+            name = s[0], battles = new(),
+            keys = s[1].Split(';', StringSplitOptions.RemoveEmptyEntries).Select(k => k.Split(' '))
+                .Select(k => new StoryData.State.Key { target = Enum.Parse<StoryData.State.Key.Target>(k[0]), value = k[1] }).ToList(),
+        }).ToList() };
+        new StoryData { places = new() { place } }.Normalized();
+        return FluffySession.GetActiveState(place);
+    }
+
+    [Theory]
+    [InlineData(PlaceID.tree2, "", true)]
+    [InlineData(PlaceID.tree2, "flag joinedHero", true)]
+    [InlineData(PlaceID.tree2, "flag oldhero", false)]
+    [InlineData(PlaceID.tree2, "flag !oldhero", true)]
+    [InlineData(PlaceID.tree2, "flag !JOINEDHERO", false)]
+    [InlineData(PlaceID.tree2, "race fox", true)]
+    [InlineData(PlaceID.tree2, "race mouse", false)]
+    [InlineData(PlaceID.tree2, "place tree1", true)]
+    [InlineData(PlaceID.tree2, "place tree2", false)]
+    [InlineData(PlaceID.tree1, "place self", true)]
+    [InlineData(PlaceID.tree2, "place self", false)]
+    [InlineData(PlaceID.tree2, "place tree1;race fox;flag !oldhero", true)]
+    [InlineData(PlaceID.tree2, "place tree1;race mouse", false)]
+    public void StateIsActiveWhenEveryKeyHolds(PlaceID id, string keys, bool active)
+        => Assert.Equal(active, Active(id, "x:" + keys) != null);
+
+    [Theory]
+    [InlineData(PlaceID.tree2, "b", "a:", "b:flag joinedHero")]   // the last active state wins
+    [InlineData(PlaceID.tree2, "a", "a:", "b:flag oldhero")]
+    [InlineData(PlaceID.tree1, null, "main:")]                     // cleared: closed
+    [InlineData(PlaceID.tree1, null, "a:", "main:")]               // the last is closed: no earlier one instead
+    [InlineData(PlaceID.tree1, "loop", "loop:")]                   // cleared, yet never closed
+    [InlineData(PlaceID.tree1, null, "alt:")]                      // closed by any clear of its place
+    [InlineData(PlaceID.tree2, "alt", "alt:")]
+    public void LastActiveStateWinsUnlessClosed(PlaceID id, string name, params string[] states)
+        => Assert.Equal(name, Active(id, states)?.name);
+
+#pragma warning disable CS0649 // filled by CsvSerializer through reflection
+    struct CsvRow
+    {
+        public static int count;
+        public int hp;
+        SkillID? skill;
+        public PlaceType type;
+        public readonly SkillID? Skill => skill;
+    }
+
+    [Fact]
+    public void CsvColumnsAreTheInstanceFieldsInOrderInAnyCase()
+    {
+        var rows = CsvSerializer.Deserialize<CsvRow>("HP,Skill,TYPE\n5,,forest\r\n7,CUREMAGIC,Water\n");
+        Assert.Equal(new[] { (5, (SkillID?)null, PlaceType.forest), (7, SkillID.cureMagic, PlaceType.water) }, rows.Select(r => (r.hp, r.Skill, r.type)));
+        Assert.Null(CsvSerializer.Deserialize<CsvRow>("skill,hp,type\n,5,forest"));   // order
+        Assert.Null(CsvSerializer.Deserialize<CsvRow>("hp,skill\n5,"));               // count
+    }
+}
