@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -11,7 +12,7 @@ using Xunit;
 /// <summary>
 /// A fresh host for each test: an empty save folder under the temp folder, booted as Unity boots the game, no objects
 /// left from another test, and none of the static state that another test's cut-short battle or scene change left
-/// (input locks, slowed time, held keys, settings listeners of destroyed sound players).
+/// (input locks, slowed time, held keys, a destroyed scene curtain or overlay, settings listeners of destroyed sound players).
 /// </summary>
 public abstract class TestGame : IDisposable
 {
@@ -24,6 +25,10 @@ public abstract class TestGame : IDisposable
         Time.timeScale = 1;
         Time.fixedDeltaTime = 0.02f;
         (Keyboard.current, Gamepad.current) = (new Keyboard(), new Gamepad());
+        const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(FluffyNavi).GetField("curtain", statics).SetValue(null, null);
+        typeof(Overlay).GetProperty("IsLoading").SetValue(null, false);
+        ((Stack<Overlay>)typeof(Overlay).GetField("overlays", statics).GetValue(null)).Clear();
         var dispatcher = typeof(SystemSaveData).Assembly.GetType("SystemSaveEventDispatcher");
         var instance = dispatcher.BaseType.GetProperty("Instance").GetValue(null);
         ((IList)dispatcher.GetField("listeners", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(instance)).Clear();
