@@ -1,3 +1,4 @@
+// Stand-in of engine assets (not the game's prefabs): the two prefabs on the title's start path, built as the assets hold them.
 using UnityEngine;
 
 /// <summary>Prefabs the game loads whose content is plain (its own components and serialized fields), built as the asset holds them.</summary>

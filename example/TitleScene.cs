@@ -1,3 +1,4 @@
+// Stand-in of an engine asset (not the game's scene): the TitleScene's objects, built as the scene holds them.
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

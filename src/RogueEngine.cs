@@ -100,6 +100,9 @@ public class RogueEngine : SingletonBehaviour<RogueEngine>
     /// </summary>
     public static IEnumerator ShowFlowers(List<FlowerSeed> seeds = null)
     {
+        // The won battle is merged first, so the seeds draw on its souls and the blooms change the
+        // party that the next battle's team is built from.
+        FluffySession.DidEndBattle(true);
         seeds ??= SelectSeeds(FluffySession.BeganBattle.index);
         yield return BattleEngine.ui.PopFlowerMenu(seeds);
 

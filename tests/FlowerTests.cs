@@ -121,10 +121,7 @@ public class FlowerTests : TestGame
     public FlowerTests()
     {
         MenuScene.Boot();
-        var engine = new GameObject("BattleEngine");
-        engine.SetActive(false);
-        engine.AddComponent<BattleEngine>().Set("msgContainer", MenuScene.Make<DialogFactory>());
-        new BattleEngine.BattleEngineUI().Setup(engine.GetComponent<BattleEngine>());
+        Stage();
         var menu = MenuScene.Make<FlowerMenu>(null, false);
         menu.gameObject.AddComponent<SelectableAutoNavigator>();
         foreach (var t in new[] { typeof(FlowerSeedCharaPanel), typeof(FlowerSeedSkillPanel), typeof(FlowerSeedGenePanel),
@@ -138,6 +135,15 @@ public class FlowerTests : TestGame
     {
         BattleEngine.ui.Dispose();
         base.Dispose();
+    }
+
+    // what the menu needs of the battle scene (built again after each scene change)
+    static void Stage()
+    {
+        var engine = new GameObject("BattleEngine");
+        engine.SetActive(false);
+        engine.AddComponent<BattleEngine>().Set("msgContainer", MenuScene.Make<DialogFactory>());
+        new BattleEngine.BattleEngineUI().Setup(engine.GetComponent<BattleEngine>());
     }
 
     // Pops the menu over three seeds as RogueEngine.ShowFlowers does, and holds OK on the middle one until it has bloomed.
@@ -166,6 +172,36 @@ public class FlowerTests : TestGame
         Assert.Equal(new[] { 3 }, FluffySession.StoredSouls.Select(s => s.id));
         Assert.Empty(FluffySession.PartyAllItems);
         Assert.Equal(Formation.boardB, FluffySession.PartyOwnedFormations[0].id);
+    }
+
+    // A rogue run as the game plays it (`rogue 2`): each win hands the battle team over (BattleEngine.UpdateParty), EndBattle
+    // pops the flowers, then the next battle begins in a new battle scene; after the last one the run ends on the world map.
+    [Fact]
+    public void RogueRewardsReachTheNextBattleAndStayInThePartyAfterTheRun()
+    {
+        Prefabs.AddCurtain();
+        void Go(Action navi)
+        {
+            navi();
+            for (int i = 0; i < 100 && FluffyNavi.IsTransitioning; i++) Engine.Step(0.05f);
+            MenuScene.Make<EventSystem>();
+            Stage();
+        }
+        void Win(FlowerSeed seed, Key? page = null)
+        {
+            FluffySession.BattleUpdateResult(FluffySession.ActiveTeam.members, new(), new ResultRawData());
+            Bloom(seed, page);
+            Go(() => FluffyNavi.NextBattle(FluffySession.BeganBattle));
+        }
+        Go(FluffyNavi.StartRogue);
+        RogueEngine.Setup(2);
+        Go(() => FluffyNavi.NextBattle(FluffySession.BeganBattle));
+        Win(new FlowerSeed(CharaLoader.D.MakeCharaData(CharaRace.rabbit, 3), new List<int>()));
+        Assert.Equal(new[] { CharaRace.fox, CharaRace.rabbit }, FluffySession.ActiveTeam.members.Select(m => m.Race));
+        Win(new FlowerSeed(new CharaSkill { id = SkillID.cureMagic }, new List<int>()), Key.P);
+
+        Assert.Equal("WorldScene", SceneManager.GetActiveScene().name);
+        Assert.Equal((CharaRace.rabbit, SkillID.cureMagic), (FluffySession.PartyMembers[1].Race, FluffySession.PartyMembers[1]._skill.id));
     }
 
     // Each seed type's bloom as its panel's BloomImpl says; skill and gene go to the member paged to (fluffy first, then the rabbit).

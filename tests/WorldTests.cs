@@ -1,10 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class WorldTests : TestGame
 {
+    public override void Dispose()
+    {
+        BattleEngine.env = null;
+        base.Dispose();
+    }
+
     [Fact]
     public void WorldMapOpensClearsAndOffersPractice()
     {
@@ -40,32 +48,62 @@ public class WorldTests : TestGame
     }
 
     [Fact]
-    public void WarpPointsFillTheThreeSlotsBesideTheCurrentPlace()
+    public void ClearedWarpPlacesPutWarpPointsInTheThreeSlotsAndWarpBetweenThem()
     {
         Assert.Equal(EventFlag.warp2, WarpInfo.Info(PlaceID.warp2).Value.flag);
         Assert.Equal(EventFlag.warp0, WarpInfo.Info(PlaceID.opening).Value.flag);
         Assert.Null(WarpInfo.Info(PlaceID.tree1));
 
+        // The opening won, then warp2 won: warp2's end event sets its warp flag and the opening's.
+        Prefabs.AddCurtain();
+        FluffyNavi.StartGame();
+        RogueTests.Settle();
+        FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
+        RogueTests.Settle();
+        var (opening, warp2) = (FluffySession.ResolvePlace(PlaceID.opening), FluffySession.ResolvePlace(PlaceID.warp2));
+        Assert.Null(FluffySession.GetActiveState(opening));   // no warp point while there is none to warp to
+        FluffySession.CurrentPlaceId = PlaceID.warp2;
+        FluffyNavi.StartBattle(warp2.states[0].battles[0]);
+        RogueTests.Settle();
+        EventParser.Load("e_" + FluffySession.BeganBattle.script + "_end").ForEach(c => ((ISyncableEvent)c).ExecuteSync(false));
+        FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
+        RogueTests.Settle();
+
+        // warp2 now holds its loop: an event-only battle whose begin event puts the warp points, pops the warp menu, goes back.
+        var loop = FluffySession.GetActiveState(warp2);
+        Assert.Equal(("loop", 0), (loop.name, loop.battles[0].enemy.members.Count));
+        var cmds = EventParser.Load("e_" + loop.battles[0].script + "_begin");
+        Assert.Equal(new[] { "FieldPutWarpCmd", "FieldWarpMenuCmd", "SystemBackCmd" }, cmds.Select(c => c.GetType().Name));
+
         // Unity's part: the battle scene's EffectFactory and the EffectWarp prefab (a circle, front/back and their fire sprites).
+        var sprites = new List<Sprite> { Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), Vector2.zero) };   // art: blank
         var prefab = new GameObject("EffectWarp");
         prefab.SetActive(false);
         var warp = prefab.AddComponent<EffectWarp>().Set("circle", prefab.AddComponent<SpriteRenderer>());
         foreach (var part in new[] { "front", "back", "frontFire", "backFire" })
         {
-            var go = new GameObject(part);
+            var go = new GameObject(part, typeof(SpriteRenderer));
             go.transform.SetParent(prefab.transform, false);
-            warp.Set(part, go.AddComponent<AnimationSprite>());
+            warp.Set(part, go.AddComponent<AnimationSprite>().Set("sprites", sprites));
         }
         Engine.AddAsset("EffectWarp", prefab);
         new GameObject("Effects").AddComponent<EffectFactory>();
+        new BattleEngine.BattleEngineEnvironment().Setup(null);   // the battle scene's (an open warp's sprites read its place type)
 
-        FluffySession.Initialize(FluffySession.GameMode.story);
-        FluffySession.CurrentPlaceId = PlaceID.warp2;
-        ((ISyncableEvent)EventParser.ParseEvent("f.putWarp")).ExecuteSync(false);
+        ((ISyncableEvent)cmds[0]).ExecuteSync(false);
         var warps = EffectFactory.Instance.GetComponentsInChildren<EffectWarp>();
         Assert.Equal(new[] { PlaceID.opening, PlaceID.warp1, PlaceID.warp3 }, warps.Select(w => w.Info.place));
         Assert.Equal(new[] { new Vector2(10, -40), new Vector2(60, 0), new Vector2(10, 40) }, warps.Select(w => (Vector2)w.transform.localPosition));
-        Assert.All(warps, w => Assert.False(w.IsOpened));   // no warp flag set
+        Assert.Equal(new[] { true, false, false }, warps.Select(w => w.IsOpened));   // the warp menu has one to offer
+
+        // The warp menu's warp (FieldWarpCmd.Warp): through a warp point it begins the target's loop; without, the world map.
+        FluffyNavi.Warp(PlaceID.opening, Transition.Warp);
+        RogueTests.Settle();
+        var began = FluffySession.BeganBattle.Parent;
+        Assert.Equal(("BattleScene", PlaceID.opening, "loop"), (SceneManager.GetActiveScene().name, began.Parent.id, began.name));
+        FluffyNavi.Warp(PlaceID.warp2, null);
+        RogueTests.Settle();
+        Assert.Equal(("WorldScene", PlaceID.warp2), (SceneManager.GetActiveScene().name, FluffySession.CurrentPlaceId));
     }
 
     // The active state of a place with states written "name:target value;target value", in a session with the fluffy

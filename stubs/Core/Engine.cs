@@ -16,6 +16,7 @@ namespace UnityEngine
         internal static readonly List<(MonoBehaviour target, string method, float time)> invokes = new();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new();
         internal static readonly Dictionary<string, Object> assets = new();
+        internal static readonly List<Action> nextFrame = new();
         internal static int phase; // 0 outside a frame, 1 fixed update, 2 update, 3 end of frame
 
         /// <summary>
@@ -43,6 +44,9 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             try
             {
+                var due = nextFrame.ToArray();
+                nextFrame.Clear();
+                foreach (var action in due) action();
                 foreach (var b in starting.ToArray())
                 {
                     if (b.destroyed) starting.Remove(b);
@@ -80,6 +84,7 @@ namespace UnityEngine
             destroying.Clear();
             invokes.Clear();
             assets.Clear();
+            nextFrame.Clear();
         }
 
         static void Broadcast(string method)

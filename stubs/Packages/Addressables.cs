@@ -8,22 +8,27 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 {
     public enum AsyncOperationStatus { None, Succeeded, Failed }
 
-    // Always complete when handed out; usable with `yield return` (MoveNext returns !IsDone).
+    // A load completes at the start of the next frame, as an asynchronous load does, or at once on WaitForCompletion;
+    // usable with `yield return` (MoveNext returns !IsDone).
     public readonly struct AsyncOperationHandle<TObject> : IEnumerator
     {
         private readonly bool failed;
-        public TObject Result { get; }
+        private readonly TObject result;
+        private readonly TaskCompletionSource<TObject> done;
 
         internal AsyncOperationHandle(TObject result, bool failed = false)
         {
-            Result = result;
+            this.result = result;
             this.failed = failed;
+            var done = this.done = new TaskCompletionSource<TObject>();
+            Engine.nextFrame.Add(() => done.TrySetResult(result));
         }
 
-        public AsyncOperationStatus Status => failed ? AsyncOperationStatus.Failed : AsyncOperationStatus.Succeeded;
-        public bool IsDone => true;
-        public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
-        public TObject WaitForCompletion() => Result;
+        public TObject Result => IsDone ? result : default;
+        public AsyncOperationStatus Status => !IsDone ? AsyncOperationStatus.None : failed ? AsyncOperationStatus.Failed : AsyncOperationStatus.Succeeded;
+        public bool IsDone => done.Task.IsCompleted;
+        public Task<TObject> Task => done.Task;
+        public TObject WaitForCompletion() { done.TrySetResult(result); return result; }
         public void Release() { }
 
         object IEnumerator.Current => null;
