@@ -1,10 +1,21 @@
-using System.Collections;
-using System.Reflection;
+using System.IO;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public class SettingsTests : TestGame
 {
+    // Job 1: the boot on an empty save folder (TestGame's) starts from the defaults and writes them.
+    [Fact]
+    public void FirstBootWritesTheDefaultSettingsAndKeyConfig()
+    {
+        Assert.True(File.Exists(Path.Combine(saveDir, "systemdata.bin")));
+        Assert.True(File.Exists(Path.Combine(saveDir, "keyconfig.txt")));
+        Assert.Equal((81, 81, 2, false), (SystemSaveData.BgmVolume, SystemSaveData.SeVolume, SystemSaveData.WindowRatio, SystemSaveData.IsCleared));
+        Assert.Equal((1280, 720, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
+        Assert.Equal(Key.Space, FluffyInput.config.GetKeyboard(CButton.OK));
+    }
+
     [Fact]
     public void SettingsAndKnownListsSurviveASaveAndANewBoot()
     {
