@@ -25,11 +25,10 @@ namespace UnityEngine
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Assets");
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = Assembly.GetEntryAssembly()?.GetName().Name ?? "Game";
-        public static bool isQuitting { get; private set; }
 
         public static event Action<string, string, LogType> logMessageReceived;
 
-        public static void Quit() => isQuitting = true;
+        public static void Quit() { }
 
         internal static void Log(LogType type, string message)
         {
@@ -111,7 +110,6 @@ namespace UnityEngine
             return asset;
         }
 
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static ResourceRequest LoadAsync(string path) => new() { asset = Load(path) };
         public static void UnloadAsset(Object asset) { }
         public static AsyncOperation UnloadUnusedAssets() => new();

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go.transform;
-        public string tag { get => go.tag; set => go.tag = value; }
         public override string name { get => go.name; set => go.name = value; }
 
         public bool CompareTag(string tag) => go.tag == tag;
@@ -113,8 +112,5 @@ namespace UnityEngine
             foreach (var c in coroutines) c.done = true;
             coroutines.Clear();
         }
-
-        public void Invoke(string methodName, float time) => Engine.CallLater(this, methodName, Time.time + time);
-        public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.target == this);
     }
 }

@@ -13,11 +13,10 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new();
         internal static readonly List<Behaviour> starting = new();
         internal static readonly List<(Object target, float time)> destroying = new();
-        internal static readonly List<(MonoBehaviour target, string method, float time)> invokes = new();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new();
         internal static readonly Dictionary<string, Object> assets = new();
         internal static readonly List<Action> nextFrame = new();
-        internal static int phase; // 0 outside a frame, 1 fixed update, 2 update, 3 end of frame
+        internal static int phase; // 0 outside a frame, 1 fixed update, 2 update and after
 
         /// <summary>
         /// Makes an engine asset that the host built (a prefab as the asset holds it, a sprite sheet texture) loadable by
@@ -38,7 +37,6 @@ namespace UnityEngine
         {
             if (seconds <= 0) seconds = Time.fixedDeltaTime;
             Time.frameCount++;
-            Time.unscaledDeltaTime = seconds;
             Time.realtimeSinceStartup += seconds;
             Time.deltaTime = seconds * Time.timeScale;
             Time.time += Time.deltaTime;
@@ -59,14 +57,7 @@ namespace UnityEngine
                 Broadcast("FixedUpdate");
                 phase = 2;
                 Broadcast("Update");
-                foreach (var i in invokes.Where(i => i.time <= Time.time).ToArray())
-                {
-                    invokes.Remove(i);
-                    if (i.target) Call(i.target, i.method);
-                }
                 Broadcast("LateUpdate");
-                phase = 3;
-                Resume();
                 foreach (var d in destroying.Where(d => d.time <= Time.time).ToArray())
                 {
                     destroying.Remove(d);
@@ -82,7 +73,6 @@ namespace UnityEngine
             while (objects.Count > 0) objects[^1].DestroyTree();
             starting.Clear();
             destroying.Clear();
-            invokes.Clear();
             assets.Clear();
             nextFrame.Clear();
         }
@@ -126,7 +116,6 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
         }
 
-        internal static void CallLater(MonoBehaviour target, string method, float time) => invokes.Add((target, method, time));
         internal static void DestroyLater(Object target, float time) => destroying.Add((target, time));
 
         internal static void DestroyNow(Object target)
@@ -142,7 +131,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1;
@@ -158,7 +146,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -182,19 +169,9 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1 : 0;
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed { add => value(this); remove { } }
     }
 
     // A running routine: a stack of nested enumerators and what the top one waits for.
@@ -221,7 +198,6 @@ namespace UnityEngine
             var due = waiting switch
             {
                 WaitForFixedUpdate => Engine.phase == 1,
-                WaitForEndOfFrame => Engine.phase == 3,
                 Coroutine c => c.done,
                 AsyncOperation op => op.isDone && Engine.phase == 2,
                 WaitForSeconds => Engine.phase == 2 && Time.time >= resumeAt,

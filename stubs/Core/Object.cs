@@ -8,7 +8,6 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum FindObjectsInactive { Exclude, Include }
-    public enum FindObjectsSortMode { None, InstanceID }
 
     public partial class Object
     {
@@ -17,8 +16,6 @@ namespace UnityEngine
         [NonSerialized] internal bool destroyed;
 
         public virtual string name { get; set; } = "";
-
-        public int GetInstanceID() => instanceId;
 
         public override string ToString() => $"{name} ({GetType().FullName})";
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && destroyed);
@@ -57,8 +54,6 @@ namespace UnityEngine
             else Engine.DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
-
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target is Component c ? c.gameObject : target as GameObject;
@@ -70,12 +65,6 @@ namespace UnityEngine
 
         public static Object FindAnyObjectByType(Type type, FindObjectsInactive inactive = FindObjectsInactive.Exclude)
             => FindAll(type, inactive).FirstOrDefault();
-
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sort) where T : Object
-            => FindAll(typeof(T), FindObjectsInactive.Exclude).Cast<T>().ToArray();
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sort) where T : Object
-            => FindAll(typeof(T), inactive).Cast<T>().ToArray();
 
         static IEnumerable<Object> FindAll(Type type, FindObjectsInactive inactive)
         {
