@@ -21,20 +21,20 @@ public static class TitleScene
         var canvas = new GameObject("Canvas", typeof(RectTransform));
         canvas.SetActive(false);
         canvas.AddComponent<Canvas>();
-        var tree = Child(canvas, "backTree").AddComponent<Image>();
-        var root = Child(canvas, "TitleMenu");
+        var tree = Host.Child(canvas, "backTree").AddComponent<Image>();
+        var root = Host.Child(canvas, "TitleMenu");
         var menu = root.AddComponent<TitleMenu>();
         root.AddComponent<SelectableAutoNavigator>();
         UnityAction[] clicks = { menu.StartGame, menu.ResumeGame, menu.PopOption, menu.PopLibrary, menu.QuitGame };
         var buttons = new Button[ButtonNames.Length];
         for (int i = 0; i < buttons.Length; i++)
         {
-            buttons[i] = Child(root, ButtonNames[i]).AddComponent<Button>();
+            buttons[i] = Host.Child(root, ButtonNames[i]).AddComponent<Button>();
             buttons[i].onClick.AddListener(clicks[i]);
         }
         menu.Set("startButton", buttons[0]).Set("resumeButton", buttons[1])
-            .Set("versionText", Child(canvas, "version").AddComponent<Text>())
-            .Set("copyrightsText", Child(canvas, "copyrights").AddComponent<Text>())
+            .Set("versionText", Host.Child(canvas, "version").AddComponent<Text>())
+            .Set("copyrightsText", Host.Child(canvas, "copyrights").AddComponent<Text>())
             .Set("backTree", tree);
         // clearTree is a sprite: art is an engine asset, so the field stays empty.
         var events = new GameObject("EventSystem");
@@ -43,12 +43,4 @@ public static class TitleScene
         events.SetActive(true);
         canvas.SetActive(true);
         return menu;
-    }
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-}
+    }}

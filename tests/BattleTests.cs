@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Tilemaps;
 using Xunit;
+using static Host;
 
 /// <summary>
 /// The battle scene's objects as the scene asset holds them (their serialized fields set as the editor stores them), the
@@ -12,14 +13,7 @@ using Xunit;
 /// </summary>
 public static class BattleScene
 {
-    static GameObject Child(GameObject parent, string name, params Type[] types)
-    {
-        var go = new GameObject(name, types);
-        if (parent != null) go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-    static T Add<T>(GameObject parent, params Type[] types) where T : Component
-        => Child(parent, typeof(T).Name, types.Length > 0 ? types : new[] { typeof(RectTransform) }).AddComponent<T>();
+    static T Add<T>(GameObject parent, params Type[] types) where T : Component => Child(parent, typeof(T).Name, types).AddComponent<T>();
 
     /// <summary>A prefab's root: an inactive object holding T and the given components (added as an asset once built).</summary>
     static T Prefab<T>(string key, params Type[] types) where T : Component

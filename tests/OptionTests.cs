@@ -16,12 +16,7 @@ public class OptionTests : TestGame
     string ConfigText => File.ReadAllText(Path.Combine(saveDir, "keyconfig.txt"));
 
     internal static T Add<T>(GameObject parent, string name) where T : Component => (T)Add(parent, name, typeof(T));
-    internal static Component Add(GameObject parent, string name, System.Type type)
-    {
-        var go = new GameObject(name, typeof(RectTransform)); // a UI object under its parent
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent(type);
-    }
+    internal static Component Add(GameObject parent, string name, System.Type type) => Host.Child(parent, name).AddComponent(type); // a UI object under its parent
 
     // The OptionMenu scene: two pickers, key-config rows for Up, OK, Cancel, and the reset and back buttons.
     public OptionTests()

@@ -4,12 +4,6 @@ using Xunit;
 
 public class RogueTests : TestGame
 {
-    // Runs frames until the scene change is over, so that the next one is not dropped.
-    internal static void Settle()
-    {
-        for (int i = 0; i < 100 && FluffyNavi.IsTransitioning; i++) Engine.Step(0.05f);
-    }
-
     // The families of a table with their weights, read back through its draws, in enum order.
     static string Weights(RateTable<CharaFamily> t)
         => string.Join(" ", Enumerable.Range(0, t.SumRate).GroupBy(r => t.Random(r).Value).Select(g => g.Key + "" + g.Count()));

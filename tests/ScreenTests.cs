@@ -8,18 +8,12 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Host;
 
 // Jobs 17 and 18: the battle screens (result window, lose curtain) and the demo end after the win at pillar0.
 public class ScreenTests : TestGame
 {
     // Input locks are static: a scene change left running by another test must not hold them.
-
-    static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
 
     /// <summary>
     /// Fills the battle scene's ResultWindow as the scene holds it: the list with its row template (thumbnail, name,
@@ -43,7 +37,6 @@ public class ScreenTests : TestGame
             .Set("totalPowerText", Child(total, "power").AddComponent<Text>()).Set("diffPowerText", Child(total, "diff").AddComponent<Text>());
     }
 
-    /// <summary>prefabs/Curtain Canvas as the prefab holds it, for scene changes: the curtain over a fading Graphic.</summary>
     static void Press()
     {
         var ok = FluffyInput.config.GetKeyboard(CButton.OK);

@@ -13,7 +13,7 @@ public class SessionTests : TestGame
     static string Go(Action navi)
     {
         navi();
-        for (var i = 0; i < 200 && FluffyNavi.IsTransitioning; i++) Engine.Step(0.05f);
+        Settle();
         Assert.False(FluffyNavi.IsTransitioning);
         Assert.Equal(FluffyNavi.CurrentSceneName.ToString(), SceneManager.GetActiveScene().name);
         return SceneManager.GetActiveScene().name;

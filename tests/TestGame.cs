@@ -35,6 +35,12 @@ public abstract class TestGame : IDisposable
         Host.Boot(saveDir);
     }
 
+    // Runs frames until the scene change is over, so that the next one is not dropped.
+    protected static void Settle()
+    {
+        for (int i = 0; i < 100 && FluffyNavi.IsTransitioning; i++) Engine.Step(0.05f);
+    }
+
     public virtual void Dispose()
     {
         Engine.Clear();

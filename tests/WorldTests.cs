@@ -21,7 +21,7 @@ public class WorldTests : TestGame
 
         Prefabs.AddCurtain();
         FluffyNavi.StartGame();
-        RogueTests.Settle();
+        Settle();
         var opening = FluffySession.ResolvePlace(PlaceID.opening);
         var tree1 = FluffySession.ResolvePlace(PlaceID.tree1);
         Assert.Same(opening.states[0], FluffySession.GetActiveState(opening));
@@ -30,7 +30,7 @@ public class WorldTests : TestGame
 
         // The win clears the opening; the world map then opens the place its line leads to.
         FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
-        RogueTests.Settle();
+        Settle();
         Assert.True(FluffySession.HasClearFlag(PlaceID.opening) && FluffySession.IsNowOpenedPlace(PlaceID.opening));
         Assert.Null(FluffySession.GetActiveState(opening));
         Assert.False(FluffySession.IsOpenedPlace(PlaceID.tree1));
@@ -57,17 +57,17 @@ public class WorldTests : TestGame
         // The opening won, then warp2 won: warp2's end event sets its warp flag and the opening's.
         Prefabs.AddCurtain();
         FluffyNavi.StartGame();
-        RogueTests.Settle();
+        Settle();
         FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
-        RogueTests.Settle();
+        Settle();
         var (opening, warp2) = (FluffySession.ResolvePlace(PlaceID.opening), FluffySession.ResolvePlace(PlaceID.warp2));
         Assert.Null(FluffySession.GetActiveState(opening));   // no warp point while there is none to warp to
         FluffySession.CurrentPlaceId = PlaceID.warp2;
         FluffyNavi.StartBattle(warp2.states[0].battles[0]);
-        RogueTests.Settle();
+        Settle();
         EventParser.Load("e_" + FluffySession.BeganBattle.script + "_end").ForEach(c => ((ISyncableEvent)c).ExecuteSync(false));
         FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
-        RogueTests.Settle();
+        Settle();
 
         // warp2 now holds its loop: an event-only battle whose begin event puts the warp points, pops the warp menu, goes back.
         var loop = FluffySession.GetActiveState(warp2);
@@ -98,11 +98,11 @@ public class WorldTests : TestGame
 
         // The warp menu's warp (FieldWarpCmd.Warp): through a warp point it begins the target's loop; without, the world map.
         FluffyNavi.Warp(PlaceID.opening, Transition.Warp);
-        RogueTests.Settle();
+        Settle();
         var began = FluffySession.BeganBattle.Parent;
         Assert.Equal(("BattleScene", PlaceID.opening, "loop"), (SceneManager.GetActiveScene().name, began.Parent.id, began.name));
         FluffyNavi.Warp(PlaceID.warp2, null);
-        RogueTests.Settle();
+        Settle();
         Assert.Equal(("WorldScene", PlaceID.warp2), (SceneManager.GetActiveScene().name, FluffySession.CurrentPlaceId));
     }
 
