@@ -93,7 +93,7 @@ public class DebugHud : SingletonMonoBehaviour<DebugHud>
                         // Unknown lines are skipped; a read failure leaves every overlay off.
                         if (Enum.TryParse(fs.ReadLine(), true, out DebugFlag flag))
                         {
-                            var target = lines.First(info => info.Flag == flag);
+                            var target = lines.FirstOrDefault(info => info.Flag == flag);
                             if (target == null)
                             {
                                 continue;

@@ -10,13 +10,13 @@ public class DebugTests : TestGame
 {
     static readonly Type Flag = typeof(DebugHud).Assembly.GetType("DebugFlag");
 
-    /// <summary>The battle scene's DebugHud as the scene holds it: a panel of its kind for each flag, two lines high.</summary>
+    /// <summary>A DebugHud with the info and fps panels only (none for unlocks), two lines high.</summary>
     static DebugHud Hud()
     {
         var go = new GameObject("DebugHud");
         go.SetActive(false);
         var hud = go.AddComponent<DebugHud>();
-        foreach (var kind in new[] { typeof(DebugInfo), typeof(DebugInfoInput), typeof(DebugInfoFps), typeof(DebugInfoUnlocks), typeof(DebugInfoFlash) })
+        foreach (var kind in new[] { typeof(DebugInfo), typeof(DebugInfoFps) })
         {
             var flag = kind == typeof(DebugInfo) ? "info" : kind.Name.Substring(9).ToLower();
             var panel = new GameObject(flag, typeof(RectTransform), typeof(Text));
@@ -29,7 +29,7 @@ public class DebugTests : TestGame
     }
 
     [Theory]
-    [InlineData("FPS\nnothing\ninfo\n", "info fps", true)]
+    [InlineData("unlocks\nFPS\nnothing\ninfo\n", "info fps", true)]   // a flag without a panel is skipped
     [InlineData(null, "", false)]
     public void FlagsInTheDebugFileSwitchOnTheirPanels(string file, string panels, bool shown)
     {

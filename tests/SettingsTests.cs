@@ -12,6 +12,8 @@ public class SettingsTests : TestGame
         Assert.True(File.Exists(Path.Combine(saveDir, "systemdata.bin")));
         Assert.True(File.Exists(Path.Combine(saveDir, "keyconfig.txt")));
         Assert.Equal((81, 81, 2, false), (SystemSaveData.BgmVolume, SystemSaveData.SeVolume, SystemSaveData.WindowRatio, SystemSaveData.IsCleared));
+        Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
+        Host.Boot(saveDir);   // the saved ratio 2 sizes the window
         Assert.Equal((1280, 720, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
         Assert.Equal(Key.Space, FluffyInput.config.GetKeyboard(CButton.OK));
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class WorldTests : TestGame
@@ -28,14 +29,16 @@ public class WorldTests : TestGame
         Assert.Null(FluffySession.GetActiveState(tree1));   // keyed on the opening's clear
         Assert.Null(FluffySession.ResolvePracticeBattle(PlaceID.opening));
 
-        // The win clears the opening; the world map then opens the place its line leads to.
+        // The win clears the opening and loads the world map, which opens the places keyed on that clear that its lines
+        // lead to (tree1, other1); tree2, behind tree1, stays closed.
         FluffyNavi.ClearState(FluffySession.BeganBattle.Parent);
         Settle();
         Assert.True(FluffySession.HasClearFlag(PlaceID.opening) && FluffySession.IsNowOpenedPlace(PlaceID.opening));
         Assert.Null(FluffySession.GetActiveState(opening));
         Assert.False(FluffySession.IsOpenedPlace(PlaceID.tree1));
-        FluffySession.AddOpenPlace(PlaceID.tree1);
-        Assert.True(FluffySession.IsOpenedPlace(PlaceID.tree1));
+        var places = WorldScene();
+        for (int i = 0; i < 150; i++) Engine.Step();
+        Assert.Equal(new[] { true, true, true, false }, places.Select(p => FluffySession.IsOpenedPlace(p.ID) && p.IsOpened));
         Assert.Same(tree1.states[0], FluffySession.GetActiveState(tree1));
 
         // The cleared place offers a practice battle of its enemies (two mice, rank 1); winning it closes nothing.
@@ -45,6 +48,43 @@ public class WorldTests : TestGame
         FluffySession.WillBeginBattle(battle);
         FluffySession.SetClear(state);
         Assert.NotNull(FluffySession.ResolvePracticeBattle(PlaceID.opening));
+    }
+
+    /// <summary>
+    /// The WorldScene's objects that WorldEngine.Start and the places look up, as the scene holds them: the place loader,
+    /// the engine with its cursor, tree, camera and infos, and the places opening, tree1, other1, tree2 with trigger
+    /// lines opening -> tree1, other1 and tree1 -> tree2 (art blank, materials the default sprite one).
+    /// </summary>
+    static WorldPlace[] WorldScene()
+    {
+        Prefabs.AddSoundPlayer();
+        var s = CharaRace.fox.SpriteSize();
+        Engine.AddAsset("chara_fox", new Texture2D(4 * s.x, 5 * s.y));   // the cursor: the party leader's sheet
+        var mat = new SpriteRenderer().sharedMaterial;
+        new GameObject("PlaceLoader").AddComponent<PlaceLoader>().Set("paletteMaterial", mat).Set("placeTexture", new Texture2D(64 * 20, 96));
+        var root = new GameObject("WorldEngine");
+        root.SetActive(false);
+        T Add<T>(GameObject parent, string name) where T : Component => Host.Child(parent, name, typeof(Transform)).AddComponent<T>();
+        var tree = Add<WorldTree>(root, "Tree");
+        var leaf = Add<SpriteRenderer>(tree.gameObject, "mainLeaf");
+        for (int i = 0; i < 4; i++) Add<TreeChangeMask>(leaf.gameObject, "clean" + i);   // the pillars' masks
+        tree.Set("backImage", Add<SpriteRenderer>(tree.gameObject, "back")).Set("mainLeafImage", leaf).Set("extImage", Add<SpriteRenderer>(tree.gameObject, "ext"))
+            .Set("spreadMask", Add<TreeChangeMask>(tree.gameObject, "spread")).Set("returnMask", Add<TreeChangeMask>(tree.gameObject, "return"))
+            .Set("leafSprites", new Sprite[3]).Set("eventCamera", Add<BattleCamera>(root, "EventCamera"));
+        var (menu, place, action) = (Add<WorldMenuInfo>(root, "MenuInfo"), Add<PlaceInfo>(root, "PlaceInfo"), Add<WorldActionInfo>(root, "ActionInfo"));
+        action.gameObject.AddComponent<HudPresenterFade>();
+        root.AddComponent<WorldEngine>().Set("cursor", Add<WorldCursor>(root, "Cursor")).Set("tree", tree).Set("battleCamera", Add<BattleCamera>(root, "Main Camera"))
+            .Set("menuInfo", menu.Set("newBadge", Host.Child(menu.gameObject, "new"))).Set("actionInfo", action.Set("icon", Add<Image>(action.gameObject, "icon")).Set("text", Add<Text>(action.gameObject, "text")))
+            .Set("placeInfo", place.Set("nameText", Add<Text>(place.gameObject, "name")).Set("descText", Add<Text>(place.gameObject, "desc")));
+        var places = new[] { PlaceID.opening, PlaceID.tree1, PlaceID.other1, PlaceID.tree2 }.Select(id => Add<WorldPlace>(root, id.ToString()).Set("id", id)).ToArray();
+        foreach (var (from, to, dir) in new[] { (0, 1, WorldDirection.up), (0, 2, WorldDirection.right), (1, 3, WorldDirection.up) })
+        {
+            var line = Add<NextConnection>(places[from].gameObject, "line");
+            line.GetComponent<LineRenderer>().sharedMaterial = mat;
+            line.Set("nextPlace", places[to]).Set("startDirection", dir).Set("endDirection", dir.Invert()).Set("isTrigger", true);
+        }
+        root.SetActive(true);
+        return places;
     }
 
     [Fact]

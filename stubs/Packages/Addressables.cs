@@ -1,4 +1,4 @@
-// Stand-in of the Unity engine for this build (not Unity's code): Addressables loading, synchronous, text assets only.
+// Stand-in of the Unity engine for this build (not Unity's code): Addressables loading, text assets only; a load finishes on the next frame (at once on WaitForCompletion).
 using System;
 using System.Collections;
 using System.Threading.Tasks;
