@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static OptionTests;
 
 public class WorldTests : TestGame
 {
@@ -64,7 +65,6 @@ public class WorldTests : TestGame
         new GameObject("PlaceLoader").AddComponent<PlaceLoader>().Set("paletteMaterial", mat).Set("placeTexture", new Texture2D(64 * 20, 96));
         var root = new GameObject("WorldEngine");
         root.SetActive(false);
-        T Add<T>(GameObject parent, string name) where T : Component => Host.Child(parent, name, typeof(Transform)).AddComponent<T>();
         var tree = Add<WorldTree>(root, "Tree");
         var leaf = Add<SpriteRenderer>(tree.gameObject, "mainLeaf");
         for (int i = 0; i < 4; i++) Add<TreeChangeMask>(leaf.gameObject, "clean" + i);   // the pillars' masks
