@@ -47,6 +47,7 @@ public class AttackAreaFire : AttackObject
         {
             case AttackObject.State.pre:
             {
+                bool wasEnabled = body.enabled;
                 body.enabled = false;
                 // The warning sprite blinks warningCount times over the first 2*warningCount
                 // slots, then the last slot sweeps the flames upward; with 3 warnings, progress
@@ -60,9 +61,9 @@ public class AttackAreaFire : AttackObject
 				}
 				else
 				{
-					// body is disabled at the top of this case, so this test always passes and the
-					// sound plays on every pre-phase update that reaches the sweep.
-					if (!body.enabled)
+					// wasEnabled holds the body state from before this update, so the sound plays
+					// only on the first pre-phase update that reaches the sweep.
+					if (!wasEnabled)
 					{
 						SE.habataki.Ring();
 					}
