@@ -18,7 +18,7 @@ public class AttackCrackShot : AttackObject
 		SetPenetrate(false);
 		transform.localPosition = targetPos;
 		var ang = Mathf.Atan2(offset.y, offset.x) * Mathf.Rad2Deg;
-		body.transform.Rotate(Vector3.forward, ang);
+		body.transform.localRotation = Quaternion.Euler(0f, 0f, ang);
 		UpdatePosition(0, state);
 	}
 	

@@ -29,7 +29,7 @@ public class AttackLazer : AttackObject
 
 		ringed = false;
 
-		transform.Rotate(Vector3.back, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
+		transform.localRotation = Quaternion.Euler(0f, 0f, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 		// Starts slightly ahead of the owner's centre in the facing direction.
 		transform.localPosition = owner.CenterPos() + owner.Dir2 * owner.BodySize / 8;
 
