@@ -117,6 +117,7 @@ public class Balloon : MonoBehaviour
 
   public async Task ShowAsync(bool auto = false)
   {
+    gameObject.SetActive(true);
     StartCoroutine(Show(auto));
     // Completes when Close sets the answer.
     await answer.Task;
