@@ -278,18 +278,18 @@ public class BattleChara : SpriteChara, IMember, IThinkable, IMovable, IDamageRe
             }
         }
 
-        // Components added here are not removed again, so calling SetData a second time, as
-        // EquipItem and Burst do, can stack duplicate components.
-        if (race == CharaRace.totem)
+        // Components added here are not removed again, so when SetData runs a second time, as
+        // EquipItem and Burst do, one that is already present is not added again.
+        if (race == CharaRace.totem && !TryGetComponent<TotemHolder>(out _))
         {
             gameObject.AddComponent<TotemHolder>();
         }
-        if (HasSkill(SkillID.popClone))
+        if (HasSkill(SkillID.popClone) && !TryGetComponent<ClonePopper>(out _))
         {
             // ゴーレムはクローンの原料になる
             gameObject.AddComponent<ClonePopper>().Setup(this);
         }
-        if (HasSkill(SkillID.healZone))
+        if (HasSkill(SkillID.healZone) && !TryGetComponent<AutoHealZone>(out _))
         {
             gameObject.AddComponent<AutoHealZone>().Setup(this);
         }
