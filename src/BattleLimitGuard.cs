@@ -49,6 +49,10 @@ public class BattleLimitGuard : MonoBehaviour
 				Destroy(item.gameObject);
 			}
 		}
+		foreach (var list in edges.Values)
+		{
+			list.Clear();
+		}
 
 		const int width = 32;
 		const int length = 64;
