@@ -332,7 +332,7 @@ public static class BattleMath
 		// ダメージと重さの差(上限15)
 		float speed = 10f + Mathf.Clamp(damageValue - receiver.Physical.Weight, 0, 15);
 		// 剛撃補正
-		if (damage.Owner.HasSkill(SkillID.hardback))
+		if (damage.Owner?.HasSkill(SkillID.hardback) ?? false)
 		{
 			speed *= 1.5f;
 		}
