@@ -26,7 +26,7 @@ public static class CsvSerializer
 
 				Type type = f.FieldType;
 				// Invariant culture keeps decimals as "1.5" whatever the locale.
-				return Convert.ChangeType(value, type, CultureInfo.InvariantCulture).ToString();
+				return Convert.ToString(Convert.ChangeType(value, type, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 			}));
 		}
 
@@ -88,13 +88,15 @@ public static class CsvSerializer
 	private static object ConvertValue(string str, Type type, bool nullable = false)
 	{
 		if(type.IsEnum) {
-			// Only nullable enums turn an empty cell into null. An empty cell for a number still
-			// goes to ChangeType.
+			// Nullable fields turn an empty cell into null.
 			if(nullable && str == "")
 				return null;
 
 			return Enum.Parse(type, str, true);
 		}
+
+		if(nullable && str == "")
+			return null;
 
 		return Convert.ChangeType(str, type, CultureInfo.InvariantCulture);
 	}
