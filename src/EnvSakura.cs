@@ -124,7 +124,7 @@ public class EnvSakura : EnvBase
             // 目標位置取得
             int x = Util.Rand(limit.xMin, limit.xMax);
 
-            Spawn(new Vector2(x, limit.yMin), limit.height);
+            Spawn(new Vector2(x, limit.yMin), curY - limit.yMin);
         }
     }
 
