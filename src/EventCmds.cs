@@ -378,7 +378,7 @@ class FieldPutWallsCmd : FieldCmd, ISyncableEvent
         int c = 0;
         // Columns run leftward from one wall size inside the right edge, stopping past the
         // horizontal centre of the field or after three columns.
-        for (float x = right - size; x > left && c < MaxCol; c++)
+        for (float x = right; x > left && c < MaxCol; c++)
         {
             // Every other column starts half a wall size off the middle, giving a staggered
             // pattern between neighbouring columns.
