@@ -259,7 +259,7 @@ public class FluffyInputConfigure
     {
         var name = KeyToName(key);
 
-        if (Keyboard.current is var input && input != null)
+        if (key != Key.None && Keyboard.current is var input && input != null)
         {
             DispayName(input[key], ref name);
         }
