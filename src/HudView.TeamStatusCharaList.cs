@@ -30,12 +30,13 @@ public class TeamStatusCharaList : MonoBehaviour
         this.reverseArrangement = reverseArrangement;
         arrayDir = reverseArrangement ? -1 : 1;
 
-        // Clears bars left from an earlier Setup or from the scene. Destroy is deferred, and the
-        // bars list itself is not cleared here.
+        // Clears bars left from an earlier Setup or from the scene. Destroy is deferred, so the
+        // bars list is cleared here as well.
         foreach (var bar in GetComponentsInChildren<CharaStatusBar>(true))
         {
             Destroy(bar.gameObject);
         }
+        bars.Clear();
 
         foreach (var c in charas)
         {
