@@ -30,6 +30,7 @@ public class ItemMenuItem : MonoBehaviour
     public bool isActiveItem = true;
 
     public PartyData.ItemData Data { get; private set; }
+    private bool hasData;
     public bool IsSelected => selectable?.IsSelected ?? false;
 
     public bool IsNew
@@ -67,7 +68,7 @@ public class ItemMenuItem : MonoBehaviour
     {
         // Icon and name are rebuilt only when the id changes. Counts and the badge refresh on
         // every call.
-        if (Data.id != data.id)
+        if (!hasData || Data.id != data.id)
         {
             Setup(data.id);
         }
@@ -77,6 +78,7 @@ public class ItemMenuItem : MonoBehaviour
         IsNew = data.IsNew;
 
         Data = data;
+        hasData = true;
     }
 
     private void Setup(ItemID item)
