@@ -56,9 +56,10 @@ public class ItemPicker : MonoBehaviour, IScaleResponder
         }
         else if (item.Item is ItemID id)
         {
-            // The pick is reported, but the method still returns false and does not remove the
-            // item.
+            // The pick is reported and the item is removed.
             FluffySession.BattlePickItem(id);
+            item.MovePicked();
+            return true;
         }
         return false;
     }
