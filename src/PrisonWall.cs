@@ -18,6 +18,7 @@ public class PrisonWall : MonoBehaviour
 		int columnMax = size.x / 32;
 
 		int holePos = 0;
+		bool wallUsed = false;
 		// 穴の位置と個数を見る
 		while (prev < columnMax)
 		{
@@ -32,10 +33,11 @@ public class PrisonWall : MonoBehaviour
 			{
 				var frame = wall;
 				// The first segment reuses the existing wall and later ones are clones.
-				if (holePos > 1)
+				if (wallUsed)
 				{
 					frame = Instantiate(wall, transform);
 				}
+				wallUsed = true;
 
 				frame.sprite = sprite;
 				frame.size = new Vector2(32 * (next - prev), 64);
