@@ -435,11 +435,17 @@ public static class SystemSaveData
 
 	private static void Load()
 	{
-		// If the file fails to load, body comes back null, and Save then writes a default Body
-		// over the file.
+		// If the file fails to load, body comes back null. Only a missing file is written with a
+		// default Body; a file that exists but cannot be read is left as it is.
 		SaveDataIO.Load(filepath, out body);
 		if(body == null)
 		{
+			if (SaveDataIO.IsExists(filepath))
+			{
+				// 読み込めなかったファイルは上書きせず、既定値で続行する
+				body = MakeDefault();
+				return;
+			}
 			// まだ何のデータもセーブされていない
 			Save();
 		}
