@@ -35,7 +35,7 @@ public class SkillPanel : MonoBehaviour
                 panelImage.color = lockColor;
             }
             if (newBadge != null) {
-                newBadge.gameObject.SetActive(false);
+                newBadge.enabled = false;
             }
             // iconImage and nameText are required here, while panelImage, newBadge and descText
             // may be left unassigned.
