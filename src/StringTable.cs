@@ -18,6 +18,6 @@ public class StringTable
 		// A null locale means the currently selected locale. Entry is null when the key is
 		// missing.
 		var op = LocalizationSettings.StringDatabase.GetTableEntry(collectionName, entryName, null, UnityEngine.Localization.Settings.FallbackBehavior.UseProjectSettings);
-		return op.Entry.Value;
+		return op.Entry != null ? op.Entry.Value : entryName;
 	}
 }
