@@ -67,6 +67,8 @@ public class TeamObject : MonoBehaviour {
         foreach (var chara in GetComponentsInChildren<BattleChara>(true)) {
             Destroy(chara.gameObject);
         }
+        AllCharas.Clear();
+        Master = null;
         
         // Member
         if (data is TeamData param) {
@@ -320,6 +322,7 @@ public class TeamObject : MonoBehaviour {
             if (m.Role != MemberRole.master) { Destroy(m.gameObject); }
         }
         AllCharas.RemoveAll(c => c.Role != MemberRole.master);
+        Refresh();
     }
 
     public IMember PickSpeaker(CharaRace? race) => ActiveCharas.Find(
