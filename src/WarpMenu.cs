@@ -34,16 +34,16 @@ public class WarpMenu : MonoBehaviour, SelectableItem.IListener {
 
     private void FixedUpdate() {
         if (warps == null) { return; }
-        // OK hides the menu even when the choice is refused with the error sound.
-        if (FluffyInput.IsDown(CButton.OK)) {
+        // OK hides the menu only when a warp starts; a refused choice plays the error sound.
+        if (warping == null && !ans && FluffyInput.IsDown(CButton.OK)) {
             var idx = items.FindIndex(i => i.IsSelected);
             if (idx >= 0 && warps[idx].IsOpened) {
                 SoundPlayer.Ring(SE.ok);
                 warping = StartCoroutine(Warp(warps[idx]));
+                GetComponent<CanvasGroup>().alpha = 0;
             } else {
                 SoundPlayer.Ring(SE.boo);
             }
-            GetComponent<CanvasGroup>().alpha = 0;
         } else if (warping == null && !ans && FluffyInput.IsDown(CButton.Cancel)) {
             SoundPlayer.Ring(SE.cancel);
             GetComponent<CanvasGroup>().alpha = 0;
