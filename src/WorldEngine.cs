@@ -69,9 +69,12 @@ public class WorldEngine : MonoBehaviour
             to.RegisterPrevLine(line);
         }
 
-        // If the saved place is missing or inactive, TryMove returns false and current is left
-        // unset.
-        TryMove(System.Array.Find(places, p => p.ID == FluffySession.CurrentPlaceId));
+        // If the saved place is missing or inactive, the first place that can be entered is used
+        // instead.
+        if (!TryMove(System.Array.Find(places, p => p.ID == FluffySession.CurrentPlaceId)))
+        {
+            TryMove(System.Array.Find(places, p => p.gameObject.activeSelf));
+        }
         battleCamera.SetTarget(cursor);
 
         sTmpState = null;
