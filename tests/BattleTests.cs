@@ -44,11 +44,12 @@ public static class BattleScene
         new GameObject("DamageTextBundle").AddComponent<DamageTextBundle>().Set("fontAsset", new UnityEngine.TextCore.Text.FontAsset()).Set("mat", mat);
         var text = Prefab<DamageText>("DamageText", typeof(SpriteRenderer), typeof(Animator));
         new GameObject("DamageTextFactory").AddComponent<DamageTextFactory>().Set("text", text.Set("sprite", text.GetComponent<SpriteRenderer>()).Set("animator", text.GetComponent<Animator>()));
-        new GameObject("ItemCharaFactory").AddComponent<ItemCharaFactory>();
+        var item = Prefab<ItemChara>("ItemChara", typeof(CircleCollider2D));
+        new GameObject("ItemCharaFactory").AddComponent<ItemCharaFactory>().Set("item", item.Set("body", Add<SpriteRenderer>(item.gameObject))).Set("texture", new Texture2D(64, 64));
         var bar = Prefab<CharaStatusBar>("CharaStatusBar", typeof(RectTransform), typeof(Image));
         var life = Add<LifeBar>(bar.gameObject).Set("backBar", Add<Image>(bar.gameObject)).Set("damageBar", Add<Image>(bar.gameObject));
         bar.Set("miniImage", Add<Image>(bar.gameObject)).Set("lifeBar", life);
-        foreach (var c in new Component[] { chara, bar, text, landing, Prefab<EffectSoul>("EffectSoul", typeof(Animation)), Prefab<ItemPicker>("ItemPicker") })
+        foreach (var c in new Component[] { chara, bar, text, landing, Prefab<EffectSoul>("EffectSoul", typeof(Animation)), Prefab<ItemPicker>("ItemPicker"), item })
             Engine.AddAsset(c.name, c.gameObject);
 
         var root = new GameObject("BattleEngine");
@@ -135,6 +136,10 @@ public class BattleTests : TestGame
     {
         Begin();
         var mice = Enemies.ToList();
+        // A bow the fox touches (its picker's trigger) is picked and leaves the field, so the win does not collect it again.
+        var bow = ItemCharaFactory.Instance.Make(new EquipItemEffect(ItemID.bow), Fox.Position);
+        var picker = Fox.gameObject.GetComponentInChildren<ItemPicker>();
+        picker.GetType().GetMethod("OnTriggerEnter2D", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(picker, new object[] { bow.GetComponent<CircleCollider2D>() });
         Down(mice[0], Fox);
         Run(0.5f);
         Assert.Equal(1f, BattleEngine.env.Speed); // one mouse is still up: the fight goes on
@@ -143,6 +148,8 @@ public class BattleTests : TestGame
         for (int i = 0; i < 500 && FluffySession.ActiveTeam.members[0].level == 2; i++) Engine.Step(0.02f);
         Assert.Equal("Finish", Phase);
         Assert.Equal(3, FluffySession.ActiveTeam.members[0].level); // the young hero always grows after a win
+        FluffySession.DidEndBattle(true);
+        Assert.Equal(1, FluffySession.PartyAllItems.Find(i => i.id == ItemID.bow).count);
         Assert.All(mice, m => Assert.False(m.gameObject.activeSelf));
         Assert.Empty(errors);
     }
