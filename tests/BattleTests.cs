@@ -191,6 +191,15 @@ public class BattleTests : TestGame
         Assert.Empty(errors);
     }
 
+    // A field with no enemies is an event: the player team keeps only its master among its active members.
+    [Fact]
+    public void AFieldWithNoEnemiesKeepsOnlyTheMaster()
+    {
+        Begin(new TeamMeta { members = new(), rank = 1 }, () => FluffySession.PartyUpdateMember(CharaLoader.D.MakeCharaData(CharaRace.rabbit, 3)));
+        Assert.Equal(new[] { Fox }, BattleEngine.ctrl.PlayerTeam.ActiveCharas);
+        Assert.Empty(errors);
+    }
+
     // CalcDamage before its random spread of 10%: (value - DEF or MEN / 2) / 2, doubled (at least value / 2) on a critical,
     // times the stamina and formation rates.
     static void AssertDamage(int value, AttackAttribute attr, bool critical, IMember by, IMember to)
