@@ -16,6 +16,12 @@ public class SettingsTests : TestGame
         Host.Boot(saveDir);   // the saved ratio 2 sizes the window
         Assert.Equal((1280, 720, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
         Assert.Equal(Key.Space, FluffyInput.config.GetKeyboard(CButton.OK));
+        // A settings file that cannot be read is kept as it is; the boot goes on with the defaults.
+        var file = Path.Combine(saveDir, "systemdata.bin");
+        File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+        Host.Boot(saveDir);
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(file));
+        Assert.Equal(81, SystemSaveData.BgmVolume);
     }
 
     [Fact]
