@@ -49,7 +49,7 @@ public class TitleTests : TestGame
         Keyboard.current.Release(ok);
         for (int i = 0; i < 60; i++) Engine.Step();
 
-        // key -> SubmitMenu -> start button -> TitleMenu.StartGame -> FluffyNavi.StartGame (its session: issue 5's tests)
+        // key -> SubmitMenu -> start button -> TitleMenu.StartGame -> FluffyNavi.StartGame (its session: SessionTests)
         Assert.Equal(PlaceID.opening, FluffySession.CurrentPlaceId);
         Assert.Equal(0, FluffySession.BeganBattle.index);
         Assert.Equal("BattleScene", SceneManager.GetActiveScene().name);
