@@ -36,12 +36,12 @@ public abstract class AttackLinearMagic : AttackObject
 		{
 			body.transform.Rotate(Vector3.forward, rotateDegree);
 		}
-		int num = Mathf.FloorToInt(progress * (float)sprites.Length);
+		int spriteIndex = Mathf.FloorToInt(progress * sprites.Length);
 		// The detector only sets a sprite when the frame index changes. Once progress reaches 1,
 		// the index runs past the last sprite and is ignored.
-		if (indexDetector.Update(num) && num < sprites.Length)
+		if (indexDetector.Update(spriteIndex) && spriteIndex < sprites.Length)
 		{
-			body.sprite = sprites[num];
+			body.sprite = sprites[spriteIndex];
 		}
 	}
 }

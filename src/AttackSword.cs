@@ -9,16 +9,16 @@ public class AttackSword : AttackObject
 		SetupPhycis(owner, to - from);
 		pos0 = owner.Position + from;
 		pos1 = owner.Position + to;
-		int num = owner.BodySize / 2;
-		pos0.y += num;
-		pos1.y += num;
-		float num2 = Vector2.SignedAngle(Vector2.right, to - from);
+		int halfBodySize = owner.BodySize / 2;
+		pos0.y += halfBodySize;
+		pos1.y += halfBodySize;
+		float angle = Vector2.SignedAngle(Vector2.right, to - from);
 		body.flipX = from.x < 0;
 		if (body.flipX)
 		{
-			num2 -= 180f;
+			angle -= 180f;
 		}
-		body.transform.localRotation = Quaternion.Euler(0f, 0f, num2);
+		body.transform.localRotation = Quaternion.Euler(0f, 0f, angle);
 		UpdatePosition(0f, state);
 	}
 
@@ -26,13 +26,12 @@ public class AttackSword : AttackObject
 	{
 		if (!(progress > 1f))
 		{
-			float num = 1f;
-			float num2 = Mathf.Min(1f, 4f * progress);
-			base.transform.localPosition = Vector2.Lerp(pos0, pos1, num2);
-			float num3 = Mathf.Lerp(2f, num, num2);
+			float moveProgress = Mathf.Min(1f, 4f * progress);
+			base.transform.localPosition = Vector2.Lerp(pos0, pos1, moveProgress);
+			float stretch = Mathf.Lerp(2f, 1f, moveProgress);
 			// The blade starts stretched (x 0.5, y 2) and eases back to its normal scale as it
 			// moves out.
-			body.transform.localScale = new Vector3(1f / num3, num3, 0f);
+			body.transform.localScale = new Vector3(1f / stretch, stretch, 0f);
 		}
 	}
 }

@@ -27,14 +27,14 @@ public abstract class AttackThrowObject : AttackObject
 		int bodyHeight = owner.BodyHeight / 2;
 		// The arc is a parabola through height bodyHeight at progress 0, peaking at H at progress
 		// b, and reaching 0 at progress 1. Longer throws get a higher peak.
-		float num = 2f * (throwMagnitude ?? target.magnitude) / owner.Scale;
-		// For example, with bodyHeight 8 and num 64, H = max(8,8,16) = 16, b = 2/(4+2) ≈ 0.33, and
+		float throwLength = 2f * (throwMagnitude ?? target.magnitude) / owner.Scale;
+		// For example, with bodyHeight 8 and throwLength 64, H = max(8,8,16) = 16, b = 2/(4+2) ≈ 0.33, and
 		// a = -36.
-		H = Mathf.Max(8f, (float)bodyHeight, num / 4f);
-		float num2 = Mathf.Sqrt(H);
-		float num3 = Mathf.Sqrt(H - (float)bodyHeight);
-		b = num3 / (num2 + num3);
-		a = -(num2 + num3) * (num2 + num3);
+		H = Mathf.Max(8f, bodyHeight, throwLength / 4f);
+		float sqrtPeak = Mathf.Sqrt(H);
+		float sqrtClimb = Mathf.Sqrt(H - bodyHeight);
+		b = sqrtClimb / (sqrtPeak + sqrtClimb);
+		a = -(sqrtPeak + sqrtClimb) * (sqrtPeak + sqrtClimb);
 		body.flipX = target.x < 0f;
 		body.transform.localScale = (isBig ? (Vector3.one * 2f) : Vector3.one);
 		UpdatePosition(0f, state);
@@ -47,10 +47,10 @@ public abstract class AttackThrowObject : AttackObject
 			return;
 		}
 		base.transform.localPosition = (Vector2)Vector2Int.RoundToInt(pos0 + target * progress);
-		float num = Mathf.Max(0f, a * (progress - b) * (progress - b) + H);
-		int num2 = Mathf.RoundToInt(num + (float)dz);
+		float height = Mathf.Max(0f, a * (progress - b) * (progress - b) + H);
+		int roundedHeight = Mathf.RoundToInt(height + dz);
 		// The z value follows the height, so a higher projectile sorts in front.
-		body.transform.localPosition = new Vector3(0f, num2, -num2);
+		body.transform.localPosition = new Vector3(0f, roundedHeight, -roundedHeight);
 		float z = -90f * Mathf.Clamp(progress, 0f, 1f);
 		if (body.flipX)
 		{
@@ -58,7 +58,7 @@ public abstract class AttackThrowObject : AttackObject
 		}
 		body.transform.localRotation = Quaternion.Euler(0f, 0f, z);
 		// Landing switches the attack to post, so there is no further motion.
-		if (state <= State.post && num <= 0f)
+		if (state <= State.post && height <= 0f)
 		{
 			SetState(State.post);
 		}
@@ -67,6 +67,6 @@ public abstract class AttackThrowObject : AttackObject
 	protected override bool IsCollidable(CollisionChara chara)
 	{
 		// Only hits a character whose body height reaches the projectile's current scaled height.
-		return body.transform.localPosition.y * scale <= (float)chara.BodyHeight;
+		return body.transform.localPosition.y * scale <= chara.BodyHeight;
 	}
 }

@@ -24,12 +24,12 @@ public class AttackThunder : AttackObject
 		{
 			// Sprites play only during the first quarter. For example, with 4 sprites and progress
 			// 0.1, the index is floor(0.1*4/0.25)=1.
-			int num = Mathf.FloorToInt(progress * (float)sprites.Length / 0.25f);
-			if (indexDetector.Update(num))
+			int spriteIndex = Mathf.FloorToInt(progress * sprites.Length / 0.25f);
+			if (indexDetector.Update(spriteIndex))
 			{
 				// The flip is picked at random each time the frame changes.
 				body.flipX = Util.RandBool(50, 100);
-				body.sprite = sprites[num];
+				body.sprite = sprites[spriteIndex];
 			}
 		}
 		else if (indexDetector.Update(-1))
@@ -40,17 +40,17 @@ public class AttackThunder : AttackObject
 		{
 			// From 0.25 to 0.5 the ring grows to half the radius and its width grows to the full
 			// radius.
-			float num2 = (progress - 0.25f) / 0.25f;
-			circle.SetRadius(num2 * AttackRadius / 2f);
-			circle.SetWidth(num2 * AttackRadius);
+			float growProgress = (progress - 0.25f) / 0.25f;
+			circle.SetRadius(growProgress * AttackRadius / 2f);
+			circle.SetWidth(growProgress * AttackRadius);
 		}
 		else if (progress >= 0.5f && progress < 1f)
 		{
 			// From 0.5 to 1 the ring grows from half to the full radius while its width shrinks to
 			// zero.
-			float num3 = (progress - 0.5f) / 0.5f;
-			circle.SetRadius((1f + num3) * AttackRadius / 2f);
-			circle.SetWidth((1f - num3) * AttackRadius);
+			float fadeProgress = (progress - 0.5f) / 0.5f;
+			circle.SetRadius((1f + fadeProgress) * AttackRadius / 2f);
+			circle.SetWidth((1f - fadeProgress) * AttackRadius);
 		}
 	}
 

@@ -22,11 +22,11 @@ public class AttackVirusBall : AttackThrowObject
 			float postProgress = base.PostProgress;
 			// Squaring the progress makes the fade and swell start slowly and speed up near the
 			// end.
-			float num = postProgress * postProgress;
+			float squaredProgress = postProgress * postProgress;
 			Color color = baseColor;
-			color.a *= 1f - num;
+			color.a *= 1f - squaredProgress;
 			base.body.color = color;
-			base.body.transform.localScale = Vector3.one * (1f + num);
+			base.body.transform.localScale = Vector3.one * (1f + squaredProgress);
 		}
 	}
 }
