@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 [RequireComponent(typeof(LineRenderer))]
@@ -29,26 +28,26 @@ public class ActionCircle : MonoBehaviour
 
 	private void UpdateCircle()
 	{
-		int num = 0;
+		int startDegree = 0;
 		// The ring starts at 12 o'clock and runs clockwise because sine is used for x. Progress
 		// 0.5 gives a half ring.
-		float num2 = 360f * progress;
+		float endDegree = 360f * progress;
 		// Uses one segment per 5 degrees and at least 10; a full ring uses 72.
-		int num3 = Mathf.Max(10, Mathf.CeilToInt((num2 - (float)num) / 5f));
-		float num4 = (num2 - (float)num) / (float)num3;
+		int segmentCount = Mathf.Max(10, Mathf.CeilToInt((endDegree - startDegree) / 5f));
+		float segmentDegree = (endDegree - startDegree) / segmentCount;
 		line.startWidth = width;
 		line.endWidth = width;
-		line.positionCount = num3 + 1;
+		line.positionCount = segmentCount + 1;
 		// The ring is closed once progress reaches 1.
 		line.loop = progress >= 1f;
-		Vector3[] array = new Vector3[num3 + 1];
-		for (int i = 0; i <= num3; i++)
+		Vector3[] positions = new Vector3[segmentCount + 1];
+		for (int i = 0; i <= segmentCount; i++)
 		{
-			float f = MathF.PI / 180f * (float)i * num4;
-			float x = Mathf.Sin(f) * (float)radius;
-			float y = Mathf.Cos(f) * (float)radius;
-			array[i] = new Vector3(x, y);
+			float f = Mathf.Deg2Rad * i * segmentDegree;
+			float x = Mathf.Sin(f) * radius;
+			float y = Mathf.Cos(f) * radius;
+			positions[i] = new Vector3(x, y);
 		}
-		line.SetPositions(array);
+		line.SetPositions(positions);
 	}
 }

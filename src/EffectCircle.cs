@@ -37,28 +37,28 @@ public class EffectCircle : MonoBehaviour
 
 	private void Start()
 	{
-		int[] array = new int[prec * 3];
-		Vector2[] array2 = new Vector2[prec + 1];
+		int[] triangles = new int[prec * 3];
+		Vector2[] uvs = new Vector2[prec + 1];
 		vertices[0] = Vector3.zero;
-		array2[0] = new Vector2(0f, 0f);
+		uvs[0] = new Vector2(0f, 0f);
 		for (int i = 0; i < prec; i++)
 		{
-			int num = i + 1;
+			int current = i + 1;
 			// The last triangle wraps to rim vertex 1, which closes the fan. For example, with
 			// prec 30, i of 29 gives vertices 30 and 1.
-			int num2 = (i + 1) % prec + 1;
-			int num3 = i * 3;
-			array[num3] = 0;
-			array[num3 + 1] = num2;
-			array[num3 + 2] = num;
+			int next = (i + 1) % prec + 1;
+			int triIndex = i * 3;
+			triangles[triIndex] = 0;
+			triangles[triIndex + 1] = next;
+			triangles[triIndex + 2] = current;
 			// The centre has UV y 0 and the rim has y 1, so the texture runs outward along the
 			// radius.
-			array2[num] = new Vector2(0f, 1f);
+			uvs[current] = new Vector2(0f, 1f);
 		}
 		Array.Fill(colors, color);
 		mesh.vertices = vertices;
-		mesh.triangles = array;
-		mesh.uv = array2;
+		mesh.triangles = triangles;
+		mesh.uv = uvs;
 		mesh.colors = colors;
 		meshRenderer.sortingLayerName = sortingLayerName;
 		meshRenderer.material.mainTexture = texture;
@@ -72,12 +72,12 @@ public class EffectCircle : MonoBehaviour
 	{
 		if (!(mesh == null))
 		{
-			float num = 360f / (float)prec;
+			float stepDegree = 360f / prec;
 			for (int i = 0; i < prec; i++)
 			{
-				float f = MathF.PI / 180f * num * (float)i;
-				float x = Mathf.Cos(f) * radius;
-				float y = Mathf.Sin(f) * radius;
+				float angle = Mathf.Deg2Rad * stepDegree * i;
+				float x = Mathf.Cos(angle) * radius;
+				float y = Mathf.Sin(angle) * radius;
 				vertices[i + 1] = new Vector3(x, y);
 			}
 			mesh.vertices = vertices;

@@ -81,16 +81,16 @@ public class EffectShine : MonoBehaviour
 	{
 		// Pulses by plus or minus 10 percent, faster as rotateSpeed grows. The size also grows in
 		// over expandSec and shrinks while closing.
-		float num = 1f + 0.1f * MathF.Cos(5f * (1f + rotateSpeed / 300f) * progress);
+		float scale = 1f + 0.1f * MathF.Cos(5f * (1f + rotateSpeed / 300f) * progress);
 		if (progress < expandSec)
 		{
-			num *= progress / expandSec;
+			scale *= progress / expandSec;
 		}
 		if (closing.HasValue)
 		{
-			num *= (closing.Value - progress) / (expandSec * 2f);
+			scale *= (closing.Value - progress) / (expandSec * 2f);
 		}
-		num *= plusScale;
-		base.transform.localScale = new Vector3(num, num, 1f);
+		scale *= plusScale;
+		base.transform.localScale = new Vector3(scale, scale, 1f);
 	}
 }

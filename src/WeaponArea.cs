@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 [RequireComponent(typeof(LineRenderer))]
@@ -65,8 +64,8 @@ public class WeaponArea : MonoBehaviour, IUpdateSync
 			base.transform.localScale = Vector3.one / scaleDetector.Value;
 		}
 		// Direction only matters when the arc is clipped to the weapon's spread.
-		bool flag = clipDirection && dirDetector.Update((owner.Dir2, owner.Weapon.Degree));
-		if (!rangeDetector.Update((owner.Weapon.Range.s, owner.Weapon.Range.e)) && !flag)
+		bool dirChanged = clipDirection && dirDetector.Update((owner.Dir2, owner.Weapon.Degree));
+		if (!rangeDetector.Update((owner.Weapon.Range.s, owner.Weapon.Range.e)) && !dirChanged)
 		{
 			return;
 		}
@@ -87,33 +86,33 @@ public class WeaponArea : MonoBehaviour, IUpdateSync
 		TileRange range = owner.Weapon.Range;
 		// The line runs along the middle of the ring, and its width covers the range band. For
 		// example, S 5 and E 1 give radius 3 and width 4.
-		float num = (range.S + range.E) / 2f;
+		float radius = (range.S + range.E) / 2f;
 		float width = range.S - range.E;
-		float num2 = Vector2.SignedAngle(Vector2.right, owner.Dir2);
+		float facingDegree = Vector2.SignedAngle(Vector2.right, owner.Dir2);
 		// When not clipped, the arc leaves a gap of minArcDegree degrees around the facing
 		// direction.
-		float num3 = 360f - (float)minArcDegree;
+		float arcDegree = 360f - minArcDegree;
 		if (clipDirection)
 		{
-			num3 = owner.Weapon.Degree;
+			arcDegree = owner.Weapon.Degree;
 		}
-		float num4 = num2 - num3 / 2f;
-		float num5 = num2 + num3 / 2f;
+		float startDegree = facingDegree - arcDegree / 2f;
+		float endDegree = facingDegree + arcDegree / 2f;
 		// Uses at least 10 segments, so short arcs stay smooth.
-		int num6 = Mathf.Max(10, Mathf.CeilToInt((num5 - num4) / (float)minArcDegree));
+		int segments = Mathf.Max(10, Mathf.CeilToInt((endDegree - startDegree) / minArcDegree));
 		line.startWidth = width;
 		line.endWidth = width;
-		line.positionCount = num6 + 1;
+		line.positionCount = segments + 1;
 		// The arc is closed only when it spans the full unclipped sweep.
-		line.loop = num5 - num4 >= 360f - (float)minArcDegree;
-		Vector3[] array = new Vector3[num6 + 1];
-		for (int i = 0; i <= num6; i++)
+		line.loop = endDegree - startDegree >= 360f - minArcDegree;
+		Vector3[] positions = new Vector3[segments + 1];
+		for (int i = 0; i <= segments; i++)
 		{
-			float f = MathF.PI / 180f * (num4 + (float)i * (num5 - num4) / (float)num6);
-			float num7 = Mathf.Cos(f) * num;
-			float num8 = Mathf.Sin(f) * num;
-			array[i] = new Vector3(num7, num8, 0f);
+			float angle = Mathf.Deg2Rad * (startDegree + i * (endDegree - startDegree) / segments);
+			float x = Mathf.Cos(angle) * radius;
+			float y = Mathf.Sin(angle) * radius;
+			positions[i] = new Vector3(x, y, 0f);
 		}
-		line.SetPositions(array);
+		line.SetPositions(positions);
 	}
 }
