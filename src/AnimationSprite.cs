@@ -98,19 +98,19 @@ public class AnimationSprite : MonoBehaviour, IUpdateSync
 		{
 			frame++;
 			// Each image is held for tempo physics frames; a tempo of 0 would divide by zero.
-			int num = frame / tempo;
+			int index = frame / tempo;
 			// A non-looping animation hides itself after one full cycle.
-			if (!loop && num >= animeCount)
+			if (!loop && index >= animeCount)
 			{
 				base.gameObject.SetActive(value: false);
 				return;
 			}
-			num %= animeCount;
-			if (indexDetector.Update(num))
+			index %= animeCount;
+			if (indexDetector.Update(index))
 			{
-				UpdateImage(num);
+				UpdateImage(index);
 				// Resets the counter at each cycle start so frame does not grow without bound.
-				if (num == 0)
+				if (index == 0)
 				{
 					frame = 0;
 				}
@@ -121,11 +121,11 @@ public class AnimationSprite : MonoBehaviour, IUpdateSync
 	protected virtual void UpdateImage(int index)
 	{
 		// The second half of a cycle shows the opposite flip from the facing direction.
-		bool flag = index >= sprites.Count;
-		spriteRendere.flipX = !(flag == dir > 0);
+		bool secondHalf = index >= sprites.Count;
+		spriteRendere.flipX = !(secondHalf == dir > 0);
 		index %= sprites.Count;
 		// The turn pattern plays the second half in reverse order, as a ping-pong.
-		if (flag && pattern == LoopPattern.turn)
+		if (secondHalf && pattern == LoopPattern.turn)
 		{
 			index = sprites.Count - index - 1;
 		}
@@ -134,6 +134,6 @@ public class AnimationSprite : MonoBehaviour, IUpdateSync
 
 	public void ApplyScale(float x, float y)
 	{
-		spriteRendere.transform.localScale = new Vector3((float)Scale * x, (float)Scale * y, 1f);
+		spriteRendere.transform.localScale = new Vector3(Scale * x, Scale * y, 1f);
 	}
 }

@@ -35,21 +35,21 @@ public class ButtonHintSprite : MonoBehaviour
 	{
 		textPool.ClearAll();
 		SingletonMonoBehaviour<DamageTextBundle>.Instance.GetSprites(button.DisplayName(), out var sprites);
-		SpriteRenderer component = GetComponent<SpriteRenderer>();
+		SpriteRenderer backing = GetComponent<SpriteRenderer>();
 		int count = sprites.Count;
-		float num = 1f;
+		float totalWidth = 1f;
 		for (int i = 0; i < count; i++)
 		{
 			Sprite sprite = sprites[i];
 			SpriteRenderer spriteRenderer = textPool.Get(text, container.transform);
 			spriteRenderer.gameObject.SetActive(value: true);
 			spriteRenderer.sprite = sprite;
-			spriteRenderer.transform.localPosition = new Vector3(num, -2.5f, 0f);
-			// Each glyph overlaps the next by 2 pixels, and num ends as the total width.
-			num += sprite.rect.width - 2f;
+			spriteRenderer.transform.localPosition = new Vector3(totalWidth, -2.5f, 0f);
+			// Each glyph overlaps the next by 2 pixels, and totalWidth ends as the total width.
+			totalWidth += sprite.rect.width - 2f;
 		}
 		// Centres the glyphs and widens the backing sprite with 2 pixels of padding on each side.
-		container.transform.localPosition = new Vector3((0f - num) / 2f, 0f, 0f);
-		component.size = new Vector2(num + 4f, component.size.y);
+		container.transform.localPosition = new Vector3((0f - totalWidth) / 2f, 0f, 0f);
+		backing.size = new Vector2(totalWidth + 4f, backing.size.y);
 	}
 }

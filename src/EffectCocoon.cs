@@ -76,13 +76,13 @@ public class EffectCocoon : MonoBehaviour, IPoolClearable
 			}
 			else
 			{
-				float time2 = Util.EaseInOut((t - popSec - waitSec) / dropSec);
-				pos.y = Mathf.Lerp(topY, topY / 2f, time2);
+				float dropTime = Util.EaseInOut((t - popSec - waitSec) / dropSec);
+				pos.y = Mathf.Lerp(topY, topY / 2f, dropTime);
 				body.transform.localPosition = pos;
-				scale.x = Mathf.Lerp(popScale, 1f, time2);
-				scale.y = Mathf.Lerp(popScale, 1.2f, time2);
+				scale.x = Mathf.Lerp(popScale, 1f, dropTime);
+				scale.y = Mathf.Lerp(popScale, 1.2f, dropTime);
 				body.transform.localScale = scale;
-				color.a = Mathf.Lerp(0.5f, 1f, time2);
+				color.a = Mathf.Lerp(0.5f, 1f, dropTime);
 				body.color = color;
 			}
 			yield return null;
@@ -95,23 +95,23 @@ public class EffectCocoon : MonoBehaviour, IPoolClearable
 		Color color = body.color;
 		// The break sprites play as if at 60 frames per second, with one sprite per breakTempo
 		// frames.
-		float spritePerSec = 60f / (float)breakTempo;
+		float spritePerSec = 60f / breakTempo;
 		int prev = -1;
 		float t = 0f;
 		while (true)
 		{
-			int num = Mathf.FloorToInt(t * spritePerSec);
-			if (num != prev)
+			int index = Mathf.FloorToInt(t * spritePerSec);
+			if (index != prev)
 			{
 				// Stops after the last sprite; an empty list stops at once.
-				if (num >= breakSprites.Count)
+				if (index >= breakSprites.Count)
 				{
 					break;
 				}
-				prev = num;
-				body.sprite = breakSprites[num];
+				prev = index;
+				body.sprite = breakSprites[index];
 				// The last sprite is shown larger and half transparent.
-				if (num == breakSprites.Count - 1)
+				if (index == breakSprites.Count - 1)
 				{
 					body.transform.localScale = scale * 1.2f;
 					color.a = 0.5f;

@@ -19,9 +19,9 @@ public class InputBrain : MultiBrain
 
 	protected override void OnAddBrain(Brain brain)
 	{
-		if (brain is ITriggerBrain triggerBrain2)
+		if (brain is ITriggerBrain trigger)
 		{
-			triggerBrain = triggerBrain2;
+			triggerBrain = trigger;
 		}
 	}
 
@@ -41,14 +41,14 @@ public class InputBrain : MultiBrain
 		}
 		// The action direction falls back to the last input, then to the facing direction, so it
 		// aims even without input.
-		Vector2 value = move ?? prevInput ?? self.Dir2;
-		judge.actionDir = value;
+		Vector2 actionDir = move ?? prevInput ?? self.Dir2;
+		judge.actionDir = actionDir;
 		if ((self.State == BattleCharaState.Search || self.State == BattleCharaState.Ready) && self.Weapon.IsAttackable)
 		{
-			var (member, num) = self.Eye.NearestInRange(self.Weapon.Range, (value, self.Weapon.Degree));
+			var (member, dir) = self.Eye.NearestInRange(self.Weapon.Range, (actionDir, self.Weapon.Degree));
 			// Attacks automatically only when the nearest member lies in range and inside the
 			// weapon's arc.
-			if (member != null && num == 0)
+			if (member != null && dir == 0)
 			{
 				judge.next = BattleCharaState.Attack;
 				return;

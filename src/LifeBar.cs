@@ -49,12 +49,12 @@ public class LifeBar : MonoBehaviour
         baseS = 0.6f;
         baseV = 1f;
         // Alert hue is shifted by 0.1 and wrapped into 0..1, e.g. 0.95 becomes 0.05.
-        float num = baseH + 0.1f;
-        if (num > 1f)
+        float alertH = baseH + 0.1f;
+        if (alertH > 1f)
         {
-            num -= 1f;
+            alertH -= 1f;
         }
-        alertColor = Color.HSVToRGB(num, baseS * 0.5f, baseV * 0.75f);
+        alertColor = Color.HSVToRGB(alertH, baseS * 0.5f, baseV * 0.75f);
         if (shield != null)
         {
             // The shield detector exists only when a shield object is assigned, and
@@ -77,34 +77,34 @@ public class LifeBar : MonoBehaviour
     {
         if (shield != null && shieldDetector != null)
         {
-            bool flag = target.Shield != null;
-            if (shieldDetector.Update(flag))
+            bool hasShield = target.Shield != null;
+            if (shieldDetector.Update(hasShield))
             {
-                shield.SetActive(flag);
-                backBar.CrossFadeAlpha(flag ? 0.5f : 1f, 0f, ignoreTimeScale: true);
+                shield.SetActive(hasShield);
+                backBar.CrossFadeAlpha(hasShield ? 0.5f : 1f, 0f, ignoreTimeScale: true);
             }
         }
         // Skips all bar work unless the health ratio changed; the detector starts at -1 so the
         // first call always draws.
-        if (!healthDetector.Update(1f * (float)target.Health.HP / (float)target.Health.MaxHP))
+        if (!healthDetector.Update(1f * target.Health.HP / target.Health.MaxHP))
         {
             return;
         }
         // Damage bar scale is the lost fraction: 30 of 100 HP left gives 0.7.
-        float num = 1f - healthDetector.Value;
+        float lostRatio = 1f - healthDetector.Value;
         Vector3 localScale = damageBar.transform.localScale;
         switch (axis)
         {
             case Axis.H:
-                localScale.x = num;
+                localScale.x = lostRatio;
                 break;
             case Axis.V:
-                localScale.y = num;
+                localScale.y = lostRatio;
                 break;
         }
         damageBar.transform.localScale = localScale;
         // Saturation rises with damage, from 0.6 at full health to 0.9 at zero.
-        backBar.color = Color.HSVToRGB(baseH, baseS + 0.3f * num, baseV);
+        backBar.color = Color.HSVToRGB(baseH, baseS + 0.3f * lostRatio, baseV);
     }
 
     private void UpdateAlert()
@@ -120,10 +120,10 @@ public class LifeBar : MonoBehaviour
         // Sin is clamped at zero, so the pulse is lit for half of each cycle and white for the
         // other half; resetting the angle at normal health leaves it white.
         float t = Mathf.Clamp(Mathf.Sin(alertRadian), 0f, 1f);
-        Color b = Color.Lerp(Color.white, alertColor, t);
-        if (damageBar.color != b)
+        Color barColor = Color.Lerp(Color.white, alertColor, t);
+        if (damageBar.color != barColor)
         {
-            damageBar.color = b;
+            damageBar.color = barColor;
         }
     }
 }

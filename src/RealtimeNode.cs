@@ -83,10 +83,10 @@ public class RealtimeNode : IBattleNode, IHealthNode
             case SkillID.groupBuf:
                 {
                     var race = mem.OrgData.Race;
-                    var num = mem.Team.ActiveCharas.Count(m => m.OrgData.Race == race);
+                    var sameRaceCount = mem.Team.ActiveCharas.Count(m => m.OrgData.Race == race);
                     // The share of active same-race members in a full team; a full share gives up
                     // to +50% ATK and DEF.
-                    var eff = 1f * num / FluffyApp.MaxTeam;
+                    var eff = 1f * sameRaceCount / FluffyApp.MaxTeam;
                     battle.ATK = Mathf.FloorToInt(battle.ATK * (1f + 0.5f * eff));
                     battle.DEF = Mathf.FloorToInt(battle.DEF * (1f + 0.5f * eff));
                 }
@@ -99,8 +99,8 @@ public class RealtimeNode : IBattleNode, IHealthNode
                     // double ATK.
                     var r2 = mem.BodySize * 1.5f;
                     r2 *= r2;
-                    var num = mem.Team.ActiveCharas.Count(m => m != mem && (m.Position - pos).sqrMagnitude < r2);
-                    var eff = Mathf.Clamp(1f * num / 12f, 0f, 1f);
+                    var nearCount = mem.Team.ActiveCharas.Count(m => m != mem && (m.Position - pos).sqrMagnitude < r2);
+                    var eff = Mathf.Clamp(1f * nearCount / 12f, 0f, 1f);
                     battle.ATK = Mathf.FloorToInt(battle.ATK * (1f + eff));
                 }
                 break;
