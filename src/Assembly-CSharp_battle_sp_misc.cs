@@ -103,7 +103,7 @@ public class CureBrain : Brain
     /// </summary>
     private float CalcCureScore(IMember target, Vector2 from, float sqrRange)
     {
-        var point = 2f * (target.Health.MaxHP - target.Health.HP) / (float)target.Health.MaxHP;
+        var point = 2f * (target.Health.MaxHP - target.Health.HP) / target.Health.MaxHP;
         if (target.OrgData.unique != UniqueID.none)
         {
             point *= 1.5f;

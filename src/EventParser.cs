@@ -280,12 +280,12 @@ public static class EventParser
         // f0, f1 ...
         int index = int.Parse(objSelector[1..]);
 
-        int num = parent.childCount;
+        int count = parent.childCount;
         // As with characters, a negative index counts back from the last child: with 3 children,
         // "f-1" is child 2.
         if (index < 0)
-            index += num;
-        if (index < 0 || index >= num)
+            index += count;
+        if (index < 0 || index >= count)
             return null;
         return parent.GetChild(index).GetComponent<SpriteRenderer>();
     }

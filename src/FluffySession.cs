@@ -1101,9 +1101,9 @@ public static class FluffySession
             {
                 return UniqueState.joined;
             }
-            if (Data.battling.uniques.TryGetValue(unique, out var tmp2))
+            if (Data.battling.uniques.TryGetValue(unique, out var battlingState))
             {
-                return tmp2;
+                return battlingState;
             }
         }
 

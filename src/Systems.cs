@@ -63,36 +63,36 @@ class SystemIfCmd : EventCmd, ISyncableEvent, INestCmd
 				if (args[i] != "&&") break;
 				i++;
 			}
-			var b2 = false;
+			var cond = false;
 			// A leading '!' negates one condition. Names are tried as EventFlag, PlaceID, ItemID,
 			// UniqueState and then chara, in that order.
 			var neg = args[i][0] == '!';
 			var s0 = !neg ? args[i] : args[i][1..];
 			if (Enum.TryParse(s0, true, out EventFlag ef))
 			{
-				b2 = FluffySession.HasEventFlag(ef);
+				cond = FluffySession.HasEventFlag(ef);
 			}
 			else if (Enum.TryParse(s0, true, out PlaceID cp))
 			{
-				b2 = FluffySession.HasClearFlag(cp);
+				cond = FluffySession.HasClearFlag(cp);
 			}
 			else if (Enum.TryParse(s0, true, out ItemID p))
 			{
-				b2 = FluffySession.PartyHasItem(p, out _);
+				cond = FluffySession.PartyHasItem(p, out _);
 			}
 			else if (Enum.TryParse(s0, true, out UniqueState us))
 			{
 				// A UniqueState condition uses the next argument as the UniqueID, e.g. "met Foo"
 				// is true when Foo's state is met.
 				i++;
-				b2 = (FluffySession.GetUniqueState(Enum.Parse<UniqueID>(args[i], true)) == us);
+				cond = (FluffySession.GetUniqueState(Enum.Parse<UniqueID>(args[i], true)) == us);
 			}
 			else if (EventParser.GetChara(s0) != null)
 			{
-				b2 = true;
+				cond = true;
 			}
-			if (neg) b2 = !b2;
-			b &= b2;
+			if (neg) cond = !cond;
+			b &= cond;
 			i++;
 		}
 		// A false condition with no else, or with nothing after the else, runs nothing.
