@@ -87,16 +87,13 @@ public static class CsvSerializer
 
 	private static object ConvertValue(string str, Type type, bool nullable = false)
 	{
-		if(type.IsEnum) {
-			// Nullable fields turn an empty cell into null.
-			if(nullable && str == "")
-				return null;
-
-			return Enum.Parse(type, str, true);
-		}
-
+		// Nullable fields turn an empty cell into null.
 		if(nullable && str == "")
 			return null;
+
+		if(type.IsEnum) {
+			return Enum.Parse(type, str, true);
+		}
 
 		return Convert.ChangeType(str, type, CultureInfo.InvariantCulture);
 	}
