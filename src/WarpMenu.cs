@@ -33,9 +33,9 @@ public class WarpMenu : MonoBehaviour, SelectableItem.IListener {
     }
 
     private void FixedUpdate() {
-        if (warps == null) { return; }
+        if (warps == null || warping != null || ans) { return; }
         // OK hides the menu only when a warp starts; a refused choice plays the error sound.
-        if (warping == null && !ans && FluffyInput.IsDown(CButton.OK)) {
+        if (FluffyInput.IsDown(CButton.OK)) {
             var idx = items.FindIndex(i => i.IsSelected);
             if (idx >= 0 && warps[idx].IsOpened) {
                 SoundPlayer.Ring(SE.ok);
@@ -44,7 +44,7 @@ public class WarpMenu : MonoBehaviour, SelectableItem.IListener {
             } else {
                 SoundPlayer.Ring(SE.boo);
             }
-        } else if (warping == null && !ans && FluffyInput.IsDown(CButton.Cancel)) {
+        } else if (FluffyInput.IsDown(CButton.Cancel)) {
             SoundPlayer.Ring(SE.cancel);
             GetComponent<CanvasGroup>().alpha = 0;
             ans               = true;
