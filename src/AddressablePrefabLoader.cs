@@ -26,9 +26,8 @@ public static class AddressablePrefabLoader
 		}
 		obj.name = key;
 
-		// The handle is released after instantiating. A returned prefab asset (no parent) is then
-		// held without a handle.
-		handler.Release();
+		// The handle is kept: releasing it could unload the prefab and its assets while the
+		// instance or the returned prefab still uses them.
 		return obj.GetComponent<T>();
 	}
 
@@ -55,7 +54,7 @@ public static class AddressablePrefabLoader
 		}
 		obj.name = key;
 
-		handler.Release();
+		// The handle is kept, as in Load.
 		return obj.GetComponent<T>();
 	}
 }
