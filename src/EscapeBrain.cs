@@ -95,7 +95,7 @@ public class EscapeBrain : Brain
 
             // 少しでも生存していれば終わる
             if (self.Health.Level != HealthLevel.dead)
-                return false;
+                return true;
         }
 
         // HPが戻ったら通常

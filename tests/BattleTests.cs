@@ -159,13 +159,23 @@ public class BattleTests : TestGame
     [Fact]
     public void TheTeamWhoseMasterIsDownLoses()
     {
-        Begin(new TeamMeta { members = new() { M(CharaRace.mouse), M(CharaRace.mouse) }, hasMaster = true, rank = 1 });
-        var (master, member) = (Enemies[0], Enemies[1]);
+        Begin(new TeamMeta { members = new() { M(CharaRace.mouse), M(CharaRace.mouse), M(CharaRace.mouse) }, hasMaster = true, rank = 1 });
+        var (master, member, wounded) = (Enemies[0], Enemies[1], Enemies[2]);
         Run(0.5f);
         // The master sees the whole field; a member only within its eye range (WatchEye over SearchBrain).
         Assert.Equal(MemberRole.master, master.Role);
         Assert.NotEqual(BattleCharaState.Search, master.State);
         Assert.Equal(BattleCharaState.Search, member.State);
+        // A wounded member retreats, and its brain reports the retreat it decided: away from the fox near it.
+        Hit(wounded, Fox);
+        for (int i = 0; i < 200 && wounded.State != BattleCharaState.Escape; i++) Engine.Step(0.02f);
+        Assert.Equal(BattleCharaState.Escape, wounded.State);
+        var away = wounded.Position;
+        wounded.Position = Fox.Position + new Vector2(40, 0);
+        var judge = new BrainJudge();
+        Assert.True(wounded.gameObject.GetComponentInChildren<AutoBrain>().Think(wounded, judge));
+        Assert.True(judge.moveDir.Value.x > 0);
+        wounded.Position = away;
         member.Position = Fox.Position + new Vector2(40, 0);
         Run(0.1f);
         Assert.NotEqual(BattleCharaState.Search, member.State);
